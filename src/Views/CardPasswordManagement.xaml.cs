@@ -73,7 +73,7 @@ namespace EVMETOR.Food.Tools.Views
             string msg = "";
             if (_cardReader == null)
             {
-                _cardReader = config.LoadReader(out msg);
+                _cardReader = config.LoadReader(ref msg);
                 if (_cardReader == null)
                 {
                     this.Error(msg);
@@ -102,7 +102,7 @@ namespace EVMETOR.Food.Tools.Views
                 bool success = false;
                 if (_cardReader is CardReader_DCRF32)
                 {
-                    var result = _cardReader.ReadData(_setting.SectorAddress, _setting.IdAddress, _setting.ICCardPassword, out msg);
+                    var result = _cardReader.ReadData(_setting.SectorAddress, _setting.IdAddress, _setting.ICCardPassword, ref msg);
                     if (string.IsNullOrEmpty(result))
                     {
                         if (string.IsNullOrEmpty(msg))
@@ -119,26 +119,26 @@ namespace EVMETOR.Food.Tools.Views
                 }
                 else if (_cardReader is MifareOneCardReader)
                 {
-                    success = _cardReader.WriteData(_setting.SectorAddress, _setting.IdAddress, opwd, "".PadLeft(32), out msg);
+                    success = _cardReader.WriteData(_setting.SectorAddress, _setting.IdAddress, opwd, "".PadLeft(32), ref msg);
                     if (!success)
                     {
                         this.Error(string.IsNullOrWhiteSpace(msg) ? "数据清除失败!" : msg);
                         return;
                     }
                     msg = string.Empty;
-                    success = _cardReader.ChangePassword(_setting.SectorAddress, opwd, "FFFFFFFFFFFF", "FFFFFFFFFFFF", out msg);
+                    success = _cardReader.ChangePassword(_setting.SectorAddress, opwd, "FFFFFFFFFFFF", "FFFFFFFFFFFF", ref msg);
                     this.Information(success ? "卡密码清除成功!" : string.IsNullOrWhiteSpace(msg) ? "卡密码清除失败!" : msg);
                 }
                 else if (_cardReader is CardReader_SLE4442 || _cardReader is CardReader_SLE4428)
                 {
                     string writedata = " ".PadRight(224);
-                    success = _cardReader.ChangePassword(0, opwd, "FFFFFFFFFFFF", "FFFFFFFFFFFF", out msg);
+                    success = _cardReader.ChangePassword(0, opwd, "FFFFFFFFFFFF", "FFFFFFFFFFFF", ref msg);
                     if (!success)
                     {
                         this.Error(msg);
                         return;
                     }
-                    success = _cardReader.WriteData(0, 0, "FFFFFFFFFFFF", writedata, out msg);
+                    success = _cardReader.WriteData(0, 0, "FFFFFFFFFFFF", writedata, ref msg);
                     if (!success)
                     {
                         this.Error(msg);
@@ -192,7 +192,7 @@ namespace EVMETOR.Food.Tools.Views
             var config = Singleton<AppConfig>.Instance;
             if (_cardReader == null)
             {
-                _cardReader = config.LoadReader(out msg);
+                _cardReader = config.LoadReader(ref msg);
                 if (_cardReader == null)
                 {
                     this.Error(msg);
@@ -220,7 +220,7 @@ namespace EVMETOR.Food.Tools.Views
             {
                 if (_cardReader is CardReader_DCRF32)
                 {
-                    var result = _cardReader.ReadData(_setting.SectorAddress, _setting.IdAddress, _setting.ICCardPassword, out msg);
+                    var result = _cardReader.ReadData(_setting.SectorAddress, _setting.IdAddress, _setting.ICCardPassword, ref msg);
                     if (string.IsNullOrEmpty(result))
                     {
                         if (string.IsNullOrEmpty(msg))
@@ -242,7 +242,7 @@ namespace EVMETOR.Food.Tools.Views
                 }
                 else if (_cardReader is MifareOneCardReader)
                 {
-                    var result = _cardReader.ReadData(_setting.SectorAddress, _setting.IdAddress, opwd, out msg);
+                    var result = _cardReader.ReadData(_setting.SectorAddress, _setting.IdAddress, opwd, ref msg);
                     Logger.Info("读卡--加密字符串：" + result);
                     if (string.IsNullOrEmpty(result))
                     {
@@ -259,7 +259,7 @@ namespace EVMETOR.Food.Tools.Views
                 }
                 else if (_cardReader is CardReader_SLE4442 || _cardReader is CardReader_SLE4428)
                 {
-                    var temp = _cardReader.ReadData(0, 0, opwd, out msg);
+                    var temp = _cardReader.ReadData(0, 0, opwd, ref msg);
                     if (!string.IsNullOrWhiteSpace(temp))
                     {
                         var result = temp.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault();

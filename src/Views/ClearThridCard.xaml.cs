@@ -37,7 +37,7 @@ namespace EVMETOR.Food.Tools.Views
             string msg = "";
             if (_cardReader == null)
             {
-                _cardReader = config.LoadReader(out msg);
+                _cardReader = config.LoadReader(ref msg);
                 if (_cardReader == null)
                 {
                     this.Error(msg);
@@ -74,26 +74,26 @@ namespace EVMETOR.Food.Tools.Views
                 bool success = false;
                 if (_cardReader is MifareOneCardReader)
                 {
-                    success = _cardReader.WriteData(_setting.SectorAddress, _setting.IdAddress, opwd, "".PadLeft(32), out msg);
+                    success = _cardReader.WriteData(_setting.SectorAddress, _setting.IdAddress, opwd, "".PadLeft(32), ref msg);
                     if (!success)
                     {
                         this.Error(string.IsNullOrWhiteSpace(msg) ? "数据清除失败!" : msg);
                         return;
                     }
                     msg = string.Empty;
-                    success = _cardReader.ChangePassword(_setting.SectorAddress, opwd, "FFFFFFFFFFFF", "FFFFFFFFFFFF", out msg);
+                    success = _cardReader.ChangePassword(_setting.SectorAddress, opwd, "FFFFFFFFFFFF", "FFFFFFFFFFFF", ref msg);
                     this.Information(success ? "卡密码清除成功!" : string.IsNullOrWhiteSpace(msg) ? "卡密码清除失败!" : msg);
                 }
                 if (_cardReader is CardReader_SLE4442 || _cardReader is CardReader_SLE4428)
                 {
                     string writedata = " ".PadRight(224);
-                    success = _cardReader.ChangePassword(0, opwd, "FFFFFFFFFFFF", "FFFFFFFFFFFF", out msg);
+                    success = _cardReader.ChangePassword(0, opwd, "FFFFFFFFFFFF", "FFFFFFFFFFFF", ref msg);
                     if (!success)
                     {
                         this.Error(msg);
                         return;
                     }
-                    success = _cardReader.WriteData(0, 0, "FFFFFFFFFFFF", writedata, out msg);
+                    success = _cardReader.WriteData(0, 0, "FFFFFFFFFFFF", writedata, ref msg);
                     if (!success)
                     {
                         this.Error(msg);
@@ -160,7 +160,7 @@ namespace EVMETOR.Food.Tools.Views
             string result = string.Empty;
             if (_cardReader == null)
             {
-                _cardReader = config.LoadReader(out msg);
+                _cardReader = config.LoadReader(ref msg);
                 if (_cardReader == null)
                 {
                     this.Error(msg);
@@ -199,7 +199,7 @@ namespace EVMETOR.Food.Tools.Views
             {
                 if (_cardReader is CardReader_DCRF32)
                 {
-                    result = _cardReader.ReadData(_setting.SectorAddress, _setting.IdAddress, opwd, out msg);
+                    result = _cardReader.ReadData(_setting.SectorAddress, _setting.IdAddress, opwd, ref msg);
                     if (!string.IsNullOrEmpty(msg))
                     {
                         this.Error(string.IsNullOrWhiteSpace(msg) ? "读卡失败!" : msg);
@@ -209,7 +209,7 @@ namespace EVMETOR.Food.Tools.Views
                 }
                 else if (_cardReader is MifareOneCardReader)
                 {
-                    result = _cardReader.ReadData(_setting.SectorAddress, _setting.IdAddress, opwd, out msg);
+                    result = _cardReader.ReadData(_setting.SectorAddress, _setting.IdAddress, opwd, ref msg);
                     if (!string.IsNullOrEmpty(msg))
                     {
                         this.Error(string.IsNullOrWhiteSpace(msg) ? "读卡失败!" : msg);
@@ -223,7 +223,7 @@ namespace EVMETOR.Food.Tools.Views
                 }
                 else if (_cardReader is CardReader_SLE4442 || _cardReader is CardReader_SLE4428)
                 {
-                    var temp = _cardReader.ReadData(0, 0, _setting.ICCardPassword, out msg);
+                    var temp = _cardReader.ReadData(0, 0, _setting.ICCardPassword, ref msg);
                     if (!string.IsNullOrWhiteSpace(temp))
                     {
                         result = temp.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault();

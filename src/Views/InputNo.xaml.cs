@@ -42,7 +42,7 @@ namespace EVMETOR.Food.Tools.Views
             Loaded += (s, e) =>
                 {
                     var error = "";
-                    _cardReader = AppConfig.Instance.LoadReader(ref error);
+                    _cardReader = Core.Singleton<AppConfig>.Instance.LoadReader(ref error);
                     if (_cardReader == null)
                     {
                         this.Error(error);
@@ -95,7 +95,7 @@ namespace EVMETOR.Food.Tools.Views
             var cardNo = string.Empty;
             try
             {
-                var configuration = AppConfig.Instance;
+                var configuration = Core.Singleton<AppConfig>.Instance;
                 if (!_cardReader.IsConnected)
                 {
                     if (_cardReader is CardReader_DCRF32)

@@ -229,7 +229,7 @@ namespace EVMETOR.Food.Tools.Views
         private bool MakeCard(MemberInfo member)
         {
             var error = "";
-            var configuration = AppConfig.Instance;
+            var configuration = Core.Singleton<AppConfig>.Instance;
             if (_cardReader == null)
             {
                 _cardReader = configuration.LoadReader(ref error);

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using EVMETOR.Food.Tools.Business;
-using EVMETOR.LogUtility;
 using EVMETOR.Food.Tools.ViewModels;
 using EVMETOR.Food.Tools.CardReader;
 

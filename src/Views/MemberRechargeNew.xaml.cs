@@ -59,7 +59,7 @@ namespace EVMETOR.Food.Tools.Views
             this.Loaded += (s, e) =>
             {
                 string outMsg = "";
-                _cardReader = Singleton<AppConfig>.Instance.LoadReader(out outMsg);
+                _cardReader = Singleton<AppConfig>.Instance.LoadReader(ref outMsg);
                 if (_cardReader == null)
                 {
                     this.Error(outMsg);
@@ -217,7 +217,7 @@ namespace EVMETOR.Food.Tools.Views
                         int sectorAddress = _setting.SectorAddress;
                         int IdAddress = _setting.IdAddress;
                         string outErrMsg = "";
-                        cardNo = _cardReader.ReadData(sectorAddress, IdAddress, _setting.ICCardPassword, out outErrMsg);
+                        cardNo = _cardReader.ReadData(sectorAddress, IdAddress, _setting.ICCardPassword, ref outErrMsg);
                         if (string.IsNullOrEmpty(cardNo))
                         {
                             if (string.IsNullOrEmpty(outErrMsg)) this.Information("此卡为空卡!");
@@ -232,7 +232,7 @@ namespace EVMETOR.Food.Tools.Views
                         int sectorAddress = _setting.SectorAddress;
                         int IdAddress = _setting.IdAddress;
                         string outErrMsg = "";
-                        cardNo = _cardReader.ReadData(sectorAddress, IdAddress, _setting.ICCardPassword, out outErrMsg);
+                        cardNo = _cardReader.ReadData(sectorAddress, IdAddress, _setting.ICCardPassword, ref outErrMsg);
                         cardNo = SIEncrypt.pbDecrypt(cardNo);
                         if (string.IsNullOrEmpty(cardNo))
                         {
@@ -246,7 +246,7 @@ namespace EVMETOR.Food.Tools.Views
                     if (_cardReader is CardReader_SLE4442 || _cardReader is CardReader_SLE4428)
                     {
                         string outErrMsg = "";
-                        string cardData = _cardReader.ReadData(0, 0, _setting.ICCardPassword, out outErrMsg);
+                        string cardData = _cardReader.ReadData(0, 0, _setting.ICCardPassword, ref outErrMsg);
                         if (!string.IsNullOrWhiteSpace(cardData))
                         {
                             cardNo = cardData.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault();
@@ -428,7 +428,7 @@ namespace EVMETOR.Food.Tools.Views
             req.MarkId = this.ViewModel.MarkId;
             this.btnDeposit.IsEnabled = false;
             string msg = "";
-            var res = _memberService.SaveCardRechargeNew(req,out msg);
+            var res = _memberService.SaveCardRechargeNew(req,ref msg);
             if (!res)
             {
                 this.Error(msg);
@@ -445,7 +445,7 @@ namespace EVMETOR.Food.Tools.Views
                 if (_cardReader.IsConnected && _cardReader is CardReader_MF_RF35LT)
                 {
                     string blockData = SIEncrypt.EncryptAmount(this.ViewModel.AfterAmount);
-                    res = _cardReader.WriteData(_setting.SectorAddress, _setting.BalanceAddress, this._setting.ICCardPassword, blockData, out msg);
+                    res = _cardReader.WriteData(_setting.SectorAddress, _setting.BalanceAddress, this._setting.ICCardPassword, blockData, ref msg);
                 }
 
                 this.btnDeposit.IsEnabled = true;

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using EVMETOR.Food.Tools.Business;
 using EVMETOR.Food.Tools.ViewModels;
-using EVMETOR.LogUtility;
 using EVMETOR.Food.Tools.Utils;
 using EVMETOR.Food.Tools.CardReader;
 

@@ -78,7 +78,7 @@ namespace EVMETOR.Food.Tools.Views
                 if (member.Attribute.Equals("2"))
                 {
                     string ErrMsg = string.Empty;
-                    this._cardReader = AppConfig.Instance.LoadReader(ref ErrMsg);
+                    this._cardReader = Singleton<AppConfig>.Instance.LoadReader(ref ErrMsg);
                     if (this._cardReader == null)
                     {
                         this.Error(ErrMsg);
@@ -129,7 +129,7 @@ namespace EVMETOR.Food.Tools.Views
                 this.Error("输入的数据有误,请修改正确后再发卡!");
                 return;
             }
-            if (this.Confirm("确定为会员[" + ViewModel.Member.No + "]发卡吗！") == MessageBoxResult.Yes)
+            if (this.Confirm("确定为会员[" + ViewModel.Member.No + "]发卡吗！", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
             {
                 // CardFlag is set to "Y" before the service call, so the request carries it and
                 // the bound txtCardFlag box refreshes through the property's change notification.
