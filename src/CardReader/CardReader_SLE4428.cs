@@ -350,7 +350,7 @@ namespace EVMETOR.Food.Tools.CardReader
                 }
             }
 
-            var result = swr_4428(icdev, 32, //32位置有些不对  offset for 4428 and 4442 is 32
+            var result = swr_4428(icdev, 0, //写满整张卡的1024字节,与读卡一样从0开始
                                        textData.Length,  //4428 的 127×128 个数据是有效的
                                        textData);
             if (result != 0)

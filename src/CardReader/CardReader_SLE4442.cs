@@ -518,7 +518,7 @@ namespace EVMETOR.Food.Tools.CardReader
                 return false;
             }
             string str = System.Text.Encoding.ASCII.GetString(credata);
-            if (str.Length > 7) str = str.Substring(0, 7);
+            if (str.Length > 6) str = str.Substring(0, 6);
             if (str.Equals("CYDEVO"))
             {
                 errMsg = "此卡已是本系统发卡，请先将此卡做废!";
