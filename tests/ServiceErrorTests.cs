@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using EVMETOR.Core;
 using EVMETOR.Food.Tools.Business;
 using EVMETOR.Food.Tools.Utils;
@@ -21,11 +19,7 @@ namespace EVMETOR.Food.Tools.Tests
         [Fact]
         public void Calls_to_an_address_where_nothing_listens_come_back_as_null_or_false()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            Singleton<AppConfig>.Instance = new AppConfig { WebAddress = "http://127.0.0.1:" + port, CurrentOperator = "1001" };
+            Singleton<AppConfig>.Instance = new AppConfig { WebAddress = "http://127.0.0.1:" + TestServer.FreePort(), CurrentOperator = "1001" };
 
             IMemberService service = new MemberService();
             Assert.Null(service.GetMemberByNo("M0001"));
