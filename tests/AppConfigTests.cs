@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Xml.Linq;
 using EVMETOR.Core;
+using EVMETOR.Core.Utils;
 using EVMETOR.Food.Tools;
 using EVMETOR.Food.Tools.CardReader;
 using EVMETOR.Food.Tools.ViewModels;
@@ -35,6 +37,20 @@ namespace EVMETOR.Food.Tools.Tests
 
             config.CardReaderSetting.SettingType = "SLE4442";
             Assert.Same(reader, config.LoadReader(ref errMsg));
+        }
+
+        [Fact]
+        public void Reader_settings_saved_as_CardReaderSetting_does_load_back_as_AppInitialization_loads_them()
+        {
+            var setting = new CardReaderSettingViewModel { SettingType = "MF_RF35LT", SettingPort = "2", SettingBaud = 115200 };
+            var element = XDocument.Parse(SerializationHelper.SerializeObjectToXml(setting)).Document.FirstNode;
+            var file = new XDocument(new XElement("Configuration", element));
+
+            var loaded = SerializationHelper.DeserializeObjectFromXml<CardReaderSettingViewModel>(
+                file.Document.Element("Configuration").Element("CardReaderSetting").ToString());
+            Assert.Equal("MF_RF35LT", loaded.SettingType);
+            Assert.Equal(2, loaded.Port);
+            Assert.Equal(115200, loaded.SettingBaud);
         }
     }
 }

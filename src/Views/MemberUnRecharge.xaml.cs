@@ -240,6 +240,7 @@ namespace EVMETOR.Food.Tools.Views
             if (!string.IsNullOrEmpty(memberNo))
             {
                 ViewModel.Member.No = memberNo;
+                txtMemberNo.Text = memberNo;
                 QueryMember();
             }
 
