@@ -23,10 +23,10 @@ namespace EVMETOR.Food.Tools
             var permissions = Singleton<AppConfig>.Instance.Permissions ?? new MenuModel[0];
             foreach (var menu in permissions.OrderBy(m => m.Order))
             {
-                // A Url holds the keys CheckPermission compares, several joined by '|'; a window's
-                // key is its full type name.
+                // A Url holds the keys CheckPermission compares, several joined by '|' and matched
+                // without regard to case; a window's key is its full type name.
                 Type windowType = menu.Url.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries)
-                    .Select(url => GetType().Assembly.GetType(url))
+                    .Select(url => GetType().Assembly.GetType(url, false, true))
                     .FirstOrDefault(t => t != null && typeof(Window).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null);
                 if (windowType == null)
                     continue;

@@ -6,7 +6,7 @@ set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
 out=$1
 cd "$out"
-gcc -shared -fPIC -O2 -DPREFIX=dc_ -o 'Libraries\dcrf32.dll' "$here/mifare.c"
+gcc -shared -fPIC -O2 -DPREFIX=dc_ -DWITH_BEEP -o 'Libraries\dcrf32.dll' "$here/mifare.c"
 gcc -shared -fPIC -O2 -DPREFIX=rf_ -o 'Libraries\mwrf32.dll' "$here/mifare.c"
 gcc -shared -fPIC -O2 -o 'Libraries\Mwic_32.dll' "$here/mwic_32.c"
 ln -f 'Libraries\Mwic_32.dll' Mwic_32.dll

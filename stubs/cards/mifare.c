@@ -83,7 +83,9 @@ short API(reset)(intptr_t icdev, uint16_t msec)
     return 0;
 }
 
+#ifdef WITH_BEEP /* only the dc_ readers beep */
 short API(beep)(intptr_t icdev, uint16_t msec)
 {
     return 0;
 }
+#endif
