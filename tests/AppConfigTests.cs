@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using EVMETOR.Core;
 using EVMETOR.Core.Utils;
-using EVMETOR.Food.Tools;
 using EVMETOR.Food.Tools.CardReader;
 using EVMETOR.Food.Tools.ViewModels;
 using Xunit;

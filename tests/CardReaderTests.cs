@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Text;
 using EVMETOR.Core;
 using EVMETOR.Food.Tools.CardReader;
 using EVMETOR.Food.Tools.Utils;
