@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.Core;
 using EVMETOR.Food.Tools.CardReader;
@@ -100,6 +101,31 @@ namespace EVMETOR.Food.Tools.Tests
             Assert.True(reader.ChangePassword(Sector, Factory, Pass, Pass, ref error), error);
             Assert.False(reader.ChangePassword(Sector, Factory, Pass, Pass, ref error));
             Assert.Equal("更新卡密码失败:卡密码错误,请确认此卡是否被非法篡改!", error);
+        }
+
+        [Fact]
+        public void Readers_hand_what_they_write_read_and_refuse_to_the_debug_view()
+        {
+            foreach (ICardReader reader in new ICardReader[] { new CardReader_DCRF32_Full(), new CardReader_MF_RF35LT(), new CardReader_SLE4442(), new CardReader_SLE4428() })
+            {
+                var lines = new List<string>();
+                reader.DebugRefreshUI = lines.Add;
+                string error = "";
+                reader.Connect(0, 9600);
+                // the SLE4442 reader takes only a card that carries the system's mark
+                Assert.True(reader.VildCard(ref error) && reader.WriteEvmetor(ref error, true), error);
+                Assert.True(reader.WriteData(Sector, IdAddress, Factory, "123456789", ref error), error);
+                Assert.Contains("123456789", lines.Single());
+                // a new SLE4442 card reads back its 0xFF filling after the text
+                string read = reader.ReadData(Sector, IdAddress, Factory, ref error);
+                Assert.StartsWith("123456789", read);
+                Assert.Equal(2, lines.Count);
+                Assert.Contains(read, lines.Last());
+
+                Assert.Equal("", reader.ReadData(Sector, IdAddress, Pass, ref error));
+                Assert.NotEqual("", error);
+                Assert.Contains(error, lines.Last());
+            }
         }
 
         /// <summary>

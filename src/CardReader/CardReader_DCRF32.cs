@@ -41,29 +41,29 @@ namespace EVMETOR.Food.Tools.CardReader
             {
                 IsConnected = false;
                 errMsg = "读卡失败:设备未连接,请先连接设备!";
-                return string.Empty;
+                return this.Debug(string.Empty, "ReadData " + errMsg);
             }
             UInt32 Snr = 0;
             if (CardReader_DCRF32_Full.dc_card(_devAddress, 0, ref Snr) != 0)
             {
                 errMsg = "读卡失败:寻卡错误,请将卡重新放入感应区再试!";
-                return string.Empty;
+                return this.Debug(string.Empty, "ReadData " + errMsg);
             }
             CardReader_DCRF32_Full.dc_beep(_devAddress, 10);
             errMsg = string.Empty;
-            return Snr.ToString();
+            return this.Debug(Snr.ToString(), "ReadData 读卡完成:" + Snr);
         }
 
         public bool WriteData(int sector, int block, string password, string text, ref string errMsg)
         {
             errMsg = "德卡读卡器只读取卡号,不能写卡!";
-            return false;
+            return this.Debug(false, "WriteData " + errMsg);
         }
 
         public bool ChangePassword(int sector, string oldPwd, string newPwdA, string newPwdB, ref string errMsg)
         {
             errMsg = "德卡读卡器只读取卡号,不能修改卡密码!";
-            return false;
+            return this.Debug(false, "ChangePassword " + errMsg);
         }
 
         public bool WriteEvmetor(ref string errMsg, bool isEvmetor = true)

@@ -96,14 +96,14 @@ namespace EVMETOR.Food.Tools.CardReader
             if (block < 0 || block > 2)
             {
                 errMsg = "读卡失败:参数错误,区块号只能为0, 1, 2!";
-                Logger.Debug("ReadData " + errMsg);
+                LogDebug("ReadData " + errMsg);
                 return string.Empty;
             }
 
             if (sector < 0 || sector > 15)
             {
                 errMsg = "读卡失败:参数错误,扇区号只能为0-15之间的整数!";
-                Logger.Debug("ReadData " + errMsg);
+                LogDebug("ReadData " + errMsg);
                 return string.Empty;
             }
 
@@ -113,7 +113,7 @@ namespace EVMETOR.Food.Tools.CardReader
             {
                 IsConnected = false;
                 errMsg = "读卡失败:设备未连接,请先连接设备!";
-                Logger.Debug("ReadData " + errMsg);
+                LogDebug("ReadData " + errMsg);
                 return string.Empty;
             }
 
@@ -123,7 +123,7 @@ namespace EVMETOR.Food.Tools.CardReader
             if (result != 0)
             {
                 errMsg = "读卡失败:寻卡错误,请将卡重新放入感应区再试!";
-                Logger.Debug("ReadData " + errMsg);
+                LogDebug("ReadData " + errMsg);
                 return string.Empty;
             }
             
@@ -145,7 +145,7 @@ namespace EVMETOR.Food.Tools.CardReader
             if (result != 0)
             {
                 errMsg = "读卡失败:密码装载错误,请将卡重新放入感应区再试!";
-                Logger.Debug("ReadData " + errMsg);
+                LogDebug("ReadData " + errMsg);
                 return string.Empty;
             }
 
@@ -181,14 +181,14 @@ namespace EVMETOR.Food.Tools.CardReader
 
                 c = c.TrimEnd(new char[] { '\0' }).Trim();
 
-                Logger.Debug("ReadData 读卡完成:" + c);
+                LogDebug("ReadData 读卡完成:" + c);
 
                 return c;
             }
             catch (Exception ex)
             {
                 errMsg = ex.Message;
-                return string.Empty;
+                return this.Debug(string.Empty, "ReadData " + errMsg);
             }
             finally
             {
@@ -202,7 +202,7 @@ namespace EVMETOR.Food.Tools.CardReader
             {
                 errMsg = "写卡失败:参数错误,区块号只能为0, 1, 2!";
 
-                Logger.Debug("WriteData " + errMsg);
+                LogDebug("WriteData " + errMsg);
                 return false;
             }
 
@@ -210,7 +210,7 @@ namespace EVMETOR.Food.Tools.CardReader
             {
                 errMsg = "写卡失败:参数错误,扇区号只能为0-15之间的整数!";
 
-                Logger.Debug("WriteData " + errMsg);
+                LogDebug("WriteData " + errMsg);
                 return false;
             }
 
@@ -221,7 +221,7 @@ namespace EVMETOR.Food.Tools.CardReader
                 IsConnected = false;
                 errMsg = "写卡失败:设备未连接,请先连接设备!";
 
-                Logger.Debug("WriteData " + errMsg);
+                LogDebug("WriteData " + errMsg);
                 return false;
             }
 
@@ -232,7 +232,7 @@ namespace EVMETOR.Food.Tools.CardReader
             {
                 errMsg = "写卡失败:寻卡错误,请将卡重新放入感应区再试!";
 
-                Logger.Debug("WriteData " + errMsg);
+                LogDebug("WriteData " + errMsg);
                 return false;
             }
             Logger.Debug("WriteData 加载密码");
@@ -255,7 +255,7 @@ namespace EVMETOR.Food.Tools.CardReader
             {
                 errMsg = "写卡失败:密码装载错误,请将卡重新放入感应区再试!";
 
-                Logger.Debug("WriteData " + errMsg);
+                LogDebug("WriteData " + errMsg);
                 return false;
             }
 
@@ -263,7 +263,7 @@ namespace EVMETOR.Food.Tools.CardReader
             if (result != 0)
             {
                 errMsg = "写卡失败:卡密码错误,请确认此卡是否被非法篡改!";
-                Logger.Debug("WriteData " + errMsg);
+                LogDebug("WriteData " + errMsg);
                 return false;
             }
 
@@ -280,14 +280,14 @@ namespace EVMETOR.Food.Tools.CardReader
             {
                 errMsg = "写卡失败:数据写入错误,请将卡重新放入感应区再试!";
                 
-                Logger.Debug("WriteData " + errMsg);
+                LogDebug("WriteData " + errMsg);
                 return false;
             }
 
             result = dc_reset(_devAddress, 10);
             errMsg = string.Empty;
             
-            Logger.Debug("WriteData 写卡完成:" + text);
+            LogDebug("WriteData 写卡完成:" + text);
             return true;
         }
 
@@ -296,7 +296,7 @@ namespace EVMETOR.Food.Tools.CardReader
             if (sector < 0 || sector > 15)
             {
                 errMsg = "更新卡密码失败:参数错误,扇区号只能为0-15之间的整数!";
-                Logger.Debug("ChangePassword " + errMsg);
+                LogDebug("ChangePassword " + errMsg);
                 return false;
             }
 
@@ -306,7 +306,7 @@ namespace EVMETOR.Food.Tools.CardReader
             {
                 IsConnected = false;
                 errMsg = "更新卡密码失败:设备未连接,请先连接设备!";
-                Logger.Debug("ChangePassword " + errMsg);
+                LogDebug("ChangePassword " + errMsg);
                 return false;
             }
 
@@ -316,7 +316,7 @@ namespace EVMETOR.Food.Tools.CardReader
             if (result != 0)
             {
                 errMsg = "更新卡密码失败:寻卡错误,请将卡重新放入感应区再试!";
-                Logger.Debug("ChangePassword " + errMsg);
+                LogDebug("ChangePassword " + errMsg);
                 return false;
             }
 
@@ -340,7 +340,7 @@ namespace EVMETOR.Food.Tools.CardReader
             {
                 errMsg = "更新卡密码失败:密码装载错误,请将卡重新放入感应区再试!";
 
-                Logger.Debug("ChangePassword " + errMsg);
+                LogDebug("ChangePassword " + errMsg);
                 return false;
             }
 
@@ -348,7 +348,7 @@ namespace EVMETOR.Food.Tools.CardReader
             if (result != 0)
             {
                 errMsg = "更新卡密码失败:卡密码错误,请确认此卡是否被非法篡改!";
-                Logger.Debug("ChangePassword " + errMsg);
+                LogDebug("ChangePassword " + errMsg);
                 return false;
             }
 
@@ -372,7 +372,7 @@ namespace EVMETOR.Food.Tools.CardReader
             {
                 errMsg = "更新卡密码失败:密码修改失败!";
 
-                Logger.Debug("ChangePassword " + errMsg);
+                LogDebug("ChangePassword " + errMsg);
                 return false;
             }
 
@@ -380,7 +380,7 @@ namespace EVMETOR.Food.Tools.CardReader
             errMsg = string.Empty;
 
 
-            Logger.Debug("ChangePassword 修改密码完成");
+            LogDebug("ChangePassword 修改密码完成");
             return true;
         }
 
@@ -408,6 +408,18 @@ namespace EVMETOR.Food.Tools.CardReader
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// 写调试日志,同一行也交给调试显示
+        /// </summary>
+        private void LogDebug(string msg)
+        {
+            Logger.Debug(msg);
+            if (DebugRefreshUI != null)
+            {
+                DebugRefreshUI(msg);
+            }
         }
 
         public bool WriteEvmetor(ref string errMsg, bool isEvmetor = true)

@@ -71,11 +71,11 @@ namespace EVMETOR.Food.Tools.CardReader
             if (block < 0 || block > 2)
             {
                 errMsg = "读卡失败:参数错误,区块号只能为0, 1, 2!";
-                return string.Empty;
+                return this.Debug(string.Empty, "ReadData " + errMsg);
             }
             if (!OpenSector(sector, password, "读卡", ref errMsg))
             {
-                return string.Empty;
+                return this.Debug(string.Empty, "ReadData " + errMsg);
             }
             Byte[] data = new byte[16];
             short result = rf_read(_devAddress, (byte)(sector * 4 + block), data);
@@ -83,7 +83,7 @@ namespace EVMETOR.Food.Tools.CardReader
             if (result != 0)
             {
                 errMsg = "读卡失败:数据读取错误,请将卡重新放入感应区再试!";
-                return string.Empty;
+                return this.Debug(string.Empty, "ReadData " + errMsg);
             }
             string c = Encoding.Default.GetString(data);
             int indexWZ = c.IndexOf('\0');
@@ -92,7 +92,8 @@ namespace EVMETOR.Food.Tools.CardReader
                 c = c.Substring(0, indexWZ);
             }
             errMsg = string.Empty;
-            return c.Trim();
+            c = c.Trim();
+            return this.Debug(c, "ReadData 读卡完成:" + c);
         }
 
         public bool WriteData(int sector, int block, string password, string text, ref string errMsg)
@@ -100,11 +101,11 @@ namespace EVMETOR.Food.Tools.CardReader
             if (block < 0 || block > 2)
             {
                 errMsg = "写卡失败:参数错误,区块号只能为0, 1, 2!";
-                return false;
+                return this.Debug(false, "WriteData " + errMsg);
             }
             if (!OpenSector(sector, password, "写卡", ref errMsg))
             {
-                return false;
+                return this.Debug(false, "WriteData " + errMsg);
             }
             Byte[] bytes = Encoding.Default.GetBytes(text);
             Byte[] data = new byte[16];
@@ -114,17 +115,17 @@ namespace EVMETOR.Food.Tools.CardReader
             if (result != 0)
             {
                 errMsg = "写卡失败:数据写入错误,请将卡重新放入感应区再试!";
-                return false;
+                return this.Debug(false, "WriteData " + errMsg);
             }
             errMsg = string.Empty;
-            return true;
+            return this.Debug(true, "WriteData 写卡完成:" + text);
         }
 
         public bool ChangePassword(int sector, string oldPwd, string newPwdA, string newPwdB, ref string errMsg)
         {
             if (!OpenSector(sector, oldPwd, "更新卡密码", ref errMsg))
             {
-                return false;
+                return this.Debug(false, "ChangePassword " + errMsg);
             }
             //标准密钥格式
             Byte[] passBytes = newPwdA.Length == 12 ? ToDigitsBytes(newPwdA) : Encoding.Default.GetBytes(newPwdA);
@@ -134,10 +135,10 @@ namespace EVMETOR.Food.Tools.CardReader
             if (result != 0)
             {
                 errMsg = "更新卡密码失败:密码修改失败!";
-                return false;
+                return this.Debug(false, "ChangePassword " + errMsg);
             }
             errMsg = string.Empty;
-            return true;
+            return this.Debug(true, "ChangePassword 修改密码完成");
         }
 
         /// <summary>

@@ -294,14 +294,14 @@ namespace EVMETOR.Food.Tools.CardReader
         {
             //校验密码是否正确
             var checkResult = CheckPassword(password, ref errMsg);
-            if (!checkResult) { return string.Empty; }  //校验无效
+            if (!checkResult) { return this.Debug(string.Empty, "ReadData " + errMsg); }  //校验无效
 
             var a = new byte[MAX_AVALIABLE_DATA_SIZE];
             var result = srd_4428(icdev, 0, MAX_AVALIABLE_DATA_SIZE, a);
             if (result != 0)
             {
                 errMsg = "读数据错误!";
-                return string.Empty;
+                return this.Debug(string.Empty, "ReadData " + errMsg);
             }
             var text = System.Text.Encoding.Default.GetString(a);
             //尾部的空白不是所需要的数据
@@ -311,10 +311,10 @@ namespace EVMETOR.Food.Tools.CardReader
             if (text.Equals(_defaultData))
             {
                 errMsg = "卡此为空卡!";
-                return string.Empty;
+                return this.Debug(string.Empty, "ReadData " + errMsg);
             }
 
-            return text;
+            return this.Debug(text, "ReadData 读卡完成:" + text);
         }
 
         /// <summary>向卡片中写数据</summary>
@@ -328,7 +328,7 @@ namespace EVMETOR.Food.Tools.CardReader
         {
             //校验密码是否正确
             var checkResult = CheckPassword(password, ref errMsg);
-            if (!checkResult) { return false; }  //校验无效
+            if (!checkResult) { return this.Debug(false, "WriteData " + errMsg); }  //校验无效
 
             //密码是正确的
             //写数据
@@ -336,7 +336,7 @@ namespace EVMETOR.Food.Tools.CardReader
             if (textData.Length > MAX_AVALIABLE_DATA_SIZE)
             {
                 errMsg = string.Format("写入数据超长,最大可写入{0}字节的数据!", MAX_AVALIABLE_DATA_SIZE.ToString());
-                return false;
+                return this.Debug(false, "WriteData " + errMsg);
             }
 
             //补充为最大字节的数据，空余部分由0x20填充
@@ -356,11 +356,11 @@ namespace EVMETOR.Food.Tools.CardReader
             if (result != 0)
             {
                 errMsg = "写数据错误!";
-                return false;
+                return this.Debug(false, "WriteData " + errMsg);
             }
 
             errMsg = string.Empty;
-            return true;
+            return this.Debug(true, "WriteData 写卡完成:" + text);
         }
 
         /// <summary>
@@ -382,7 +382,7 @@ namespace EVMETOR.Food.Tools.CardReader
                 {
                     errMsg = "密码校验失败!";
                 }
-                return checkResult;
+                return this.Debug(checkResult, "ChangePassword " + errMsg);
             }
 
             //密码是正确的
@@ -395,7 +395,7 @@ namespace EVMETOR.Food.Tools.CardReader
             if (result != 0)
             {
                 errMsg = "更改密码错误！";
-                return false;
+                return this.Debug(false, "ChangePassword " + errMsg);
             }
 
             //当你的4428不在读头区时，写将会返回失败
@@ -404,7 +404,7 @@ namespace EVMETOR.Food.Tools.CardReader
             turn_on(icdev);//再次插入使卡的一些状态能够变更为原始状态
 
             errMsg = string.Empty;
-            return true;
+            return this.Debug(true, "ChangePassword 修改密码完成");
         }
 
         /// <summary>扬声器发音</summary>

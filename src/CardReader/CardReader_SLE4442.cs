@@ -290,14 +290,14 @@ namespace EVMETOR.Food.Tools.CardReader
         {
             //校验密码是否正确
             var checkResult = CheckPassword(password, ref errMsg);
-            if (!checkResult) { return string.Empty; }  //校验无效
+            if (!checkResult) { return this.Debug(string.Empty, "ReadData " + errMsg); }  //校验无效
 
             var a = new byte [MAX_AVALIABLE_DATA_SIZE];
             var result = srd_4442(icdev, 32, 32, a);  //offset for 4428 and 4442 is 32    offset=32 开始读取32字节
             if (result != 0) 
             {
                 errMsg = "读数据错误!";
-                return string.Empty;
+                return this.Debug(string.Empty, "ReadData " + errMsg);
             }
             var text = System.Text.Encoding.ASCII.GetString(a);
             text = text.TrimEnd();
@@ -314,10 +314,10 @@ namespace EVMETOR.Food.Tools.CardReader
             if (text.Equals(_defaultData))
             {
                 errMsg = "卡此为空卡!";
-                return string.Empty;
+                return this.Debug(string.Empty, "ReadData " + errMsg);
             }
 
-            return text;
+            return this.Debug(text, "ReadData 读卡完成:" + text);
         }
 
         /// <summary>向卡片中写数据</summary>
@@ -331,7 +331,7 @@ namespace EVMETOR.Food.Tools.CardReader
         {
             //校验密码是否正确
             var checkResult = CheckPassword(password, ref errMsg);
-            if (!checkResult) { return false; }  //校验无效
+            if (!checkResult) { return this.Debug(false, "WriteData " + errMsg); }  //校验无效
 
             //密码是正确的
             //写数据
@@ -339,18 +339,18 @@ namespace EVMETOR.Food.Tools.CardReader
             if (textData.Length > MAX_AVALIABLE_DATA_SIZE)
             {
                 errMsg = string.Format("写入数据超长,最大可写入{0}字节的数据!", MAX_AVALIABLE_DATA_SIZE.ToString());
-                return false;
+                return this.Debug(false, "WriteData " + errMsg);
             }
             var result = swr_4442(icdev, 32, (Int16)(textData.Length),  //32位置有些不对  offset for 4428 and 4442 is 32
                                         textData);
             if (result != 0)
             {
                 errMsg = "写数据错误!";
-                return false;
+                return this.Debug(false, "WriteData " + errMsg);
             }
 
             errMsg = string.Empty;
-            return true;
+            return this.Debug(true, "WriteData 写卡完成:" + text);
         }
 
         /// <summary>
@@ -372,7 +372,7 @@ namespace EVMETOR.Food.Tools.CardReader
                 {
                     errMsg = "密码校验失败!";
                 }
-                return checkResult;
+                return this.Debug(checkResult, "ChangePassword " + errMsg);
             }
 
             //密码是正确的
@@ -385,7 +385,7 @@ namespace EVMETOR.Food.Tools.CardReader
             if (result != 0)
             {
                 errMsg = "更改密码错误！";
-                return false;
+                return this.Debug(false, "ChangePassword " + errMsg);
             }
 
             turn_off(icdev);
@@ -394,7 +394,7 @@ namespace EVMETOR.Food.Tools.CardReader
             turn_on(icdev);//再次插入使卡的一些状态能够变更为原始状态
 
             errMsg = string.Empty;
-            return true;
+            return this.Debug(true, "ChangePassword 修改密码完成");
         }
 
         /// <summary>扬声器发音</summary>

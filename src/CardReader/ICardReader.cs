@@ -33,4 +33,19 @@ namespace EVMETOR.Food.Tools.CardReader
 
         bool VildCard(ref string errMsg);
     }
+
+    public static class CardReaderDebug
+    {
+        /// <summary>
+        /// 设置了调试显示DebugRefreshUI时把msg交给它,原样返回result
+        /// </summary>
+        public static T Debug<T>(this ICardReader reader, T result, string msg)
+        {
+            if (reader.DebugRefreshUI != null)
+            {
+                reader.DebugRefreshUI(msg);
+            }
+            return result;
+        }
+    }
 }
