@@ -326,6 +326,8 @@ namespace EVMETOR.Food.Tools.Views
             {
                 Member = member,
                 LastDeposit = lastRecharge,
+                RealAmount = lastRecharge.RealAmount,
+                RechargeAmount = lastRecharge.DepositAmount,
                 PaymentModes = _setting.MemberPaymentModes,
                 PayMode = lastRecharge.PayModeNo,
                 OperDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm")
