@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
 using System.Linq;
 using EVMETOR.Core;
 using EVMETOR.Food.Tools.CardReader;
@@ -34,11 +36,42 @@ namespace EVMETOR.Food.Tools.Tests
                 Assert.True(reader.ChangePassword(Sector, Factory, Pass, Pass, ref error), error);
                 Assert.True(reader.WriteData(Sector, IdAddress, Pass, SIEncrypt.pbEncrypt("M0001"), ref error), error);
                 Assert.Equal("M0001", SIEncrypt.pbDecrypt(reader.ReadData(Sector, IdAddress, Pass, ref error)));
+                Assert.True(reader.WriteData(Sector, BalanceAddress, Pass, "100", ref error), error);
+                Assert.Equal("100", reader.ReadData(Sector, BalanceAddress, Pass, ref error));
 
                 Assert.True(reader.WriteData(Sector, IdAddress, Pass, "".PadLeft(32), ref error), error);
                 Assert.True(reader.ChangePassword(Sector, Pass, Factory, Factory, ref error), error);
                 Assert.Equal("", reader.ReadData(Sector, IdAddress, Factory, ref error));
                 Assert.Equal("", error);
+            }
+        }
+
+        [Fact]
+        public void Mifare_readers_in_the_old_password_mode_change_to_a_key_they_then_open()
+        {
+            var readers = new ICardReader[] { new CardReader_DCRF32_Full(), new CardReader_MF_RF35LT() };
+            string error = "";
+            foreach (var reader in readers)
+            {
+                reader.Connect(0, 9600);
+                Assert.True(reader.ChangePassword(Sector, Factory, "A1B2C3", "A1B2C3", ref error), error);
+            }
+            // the mode is the executable's appSettings key useold
+            var exe = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            string saved = File.Exists(exe.FilePath) ? File.ReadAllText(exe.FilePath) : null;
+            exe.AppSettings.Settings.Add("useold", "1");
+            exe.Save();
+            try
+            {
+                foreach (var reader in readers)
+                {
+                    Assert.True(reader.ChangePassword(Sector, "A1B2C3", Pass, Pass, ref error), error);
+                    Assert.True(reader.WriteData(Sector, IdAddress, Pass, "M0001", ref error), error);
+                }
+            }
+            finally
+            {
+                if (saved == null) File.Delete(exe.FilePath); else File.WriteAllText(exe.FilePath, saved);
             }
         }
 
@@ -50,6 +83,9 @@ namespace EVMETOR.Food.Tools.Tests
                 string error = "";
                 Assert.True(reader.Connect(100, 9600));
                 MakeSleCard(reader, "M0001");
+                Assert.Equal("M0001", ReadSleCard(reader, Pass));
+                // a new code that is no hex is not written
+                Assert.False(reader.ChangePassword(Sector, Pass, "GHIJKLMNOPQR", "GHIJKLMNOPQR", ref error));
                 Assert.Equal("M0001", ReadSleCard(reader, Pass));
 
                 // 清除 as CardPasswordManagement does it
@@ -79,7 +115,9 @@ namespace EVMETOR.Food.Tools.Tests
             Assert.Equal("", reader.ReadData(0, 0, Pass, ref error));
             Assert.Equal("此卡不是本系统所发，请核实！", error);
 
-            MakeSleCard(reader, "M0001");
+            Assert.True(reader.VildCard(ref error) && reader.WriteEvmetor(ref error, true), error);
+            Assert.Equal("", reader.ReadData(0, 0, Factory, ref error));
+            Assert.Equal("卡此为空卡!", error);
             Assert.False(reader.VildCard(ref error));
             Assert.Equal("此卡已是本系统发卡，请先将此卡做废!", error);
 
@@ -88,7 +126,7 @@ namespace EVMETOR.Food.Tools.Tests
                 Assert.Equal("", reader.ReadData(0, 0, "123456", ref error));
                 Assert.StartsWith("验证密码错误!", error);
             }
-            Assert.Equal("", reader.ReadData(0, 0, Pass, ref error));
+            Assert.Equal("", reader.ReadData(0, 0, Factory, ref error));
             Assert.Equal("卡片已被锁死,不能继续操作!", error);
         }
 
@@ -116,9 +154,8 @@ namespace EVMETOR.Food.Tools.Tests
                 Assert.True(reader.VildCard(ref error) && reader.WriteEvmetor(ref error, true), error);
                 Assert.True(reader.WriteData(Sector, IdAddress, Factory, "123456789", ref error), error);
                 Assert.Contains("123456789", lines.Single());
-                // a new SLE4442 card reads back its 0xFF filling after the text
                 string read = reader.ReadData(Sector, IdAddress, Factory, ref error);
-                Assert.StartsWith("123456789", read);
+                Assert.Equal("123456789", read);
                 Assert.Equal(2, lines.Count);
                 Assert.Contains(read, lines.Last());
 

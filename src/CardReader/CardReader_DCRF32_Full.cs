@@ -158,11 +158,10 @@ namespace EVMETOR.Food.Tools.CardReader
                     throw new ApplicationException("验证卡密码失败!");
                 }
 
-                //8这个块是 卡号的块
                 short readResult = -1;
                 Byte[] data = new byte[16];
 
-                readResult = dc_read(_devAddress, 8, data);
+                readResult = dc_read(_devAddress, (byte)(sector * 4 + block), data);
                 if (readResult != 0)
                 {
                     Logger.Debug("ReadData 读卡号失败");
@@ -270,6 +269,7 @@ namespace EVMETOR.Food.Tools.CardReader
 
             int subIndex = sector * 4 + block;
             Byte[] data = Encoding.Default.GetBytes(text);
+            Array.Resize(ref data, 16);
 
             Logger.Debug("WriteData 开始写卡:" + text);
             Logger.LogByte("WriteData 卡号加载进读卡器 ", data);
@@ -358,7 +358,7 @@ namespace EVMETOR.Food.Tools.CardReader
             Byte[] passBytes2 = Encoding.Default.GetBytes(newPwdB);
 
             //标准密钥格式
-            if (newPwdA.Length == 12)
+            if (Singleton<AppConfig>.Instance.UseOldPwd != "1" && newPwdA.Length == 12)
             {
                 passBytes = ToDigitsBytes(newPwdA);
                 passBytes2 = ToDigitsBytes(newPwdB);

@@ -127,9 +127,10 @@ namespace EVMETOR.Food.Tools.CardReader
             {
                 return this.Debug(false, "ChangePassword " + errMsg);
             }
-            //标准密钥格式
-            Byte[] passBytes = newPwdA.Length == 12 ? ToDigitsBytes(newPwdA) : Encoding.Default.GetBytes(newPwdA);
-            Byte[] passBytes2 = newPwdA.Length == 12 ? ToDigitsBytes(newPwdB) : Encoding.Default.GetBytes(newPwdB);
+            //标准密钥格式,与OpenSector装载密码时一样
+            bool standard = Singleton<AppConfig>.Instance.UseOldPwd != "1" && newPwdA.Length == 12;
+            Byte[] passBytes = standard ? ToDigitsBytes(newPwdA) : Encoding.Default.GetBytes(newPwdA);
+            Byte[] passBytes2 = standard ? ToDigitsBytes(newPwdB) : Encoding.Default.GetBytes(newPwdB);
             short result = rf_changeb3(_devAddress, (byte)sector, passBytes, 0, 0, 0, 1, 0, passBytes2);
             rf_reset(_devAddress, 10);
             if (result != 0)

@@ -97,7 +97,7 @@ namespace EVMETOR.Food.Tools.CardReader
         /// <param name="counter"></param>
         /// <returns></returns>
         [DllImport("Libraries\\Mwic_32.dll", CharSet = CharSet.Auto, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
-        public static extern Int16 rsct_4428(int icdev, ref Int16 counter);
+        public static extern Int16 rsct_4428(int icdev, ref byte counter);
 
         /// <summary>
         /// 转换  
@@ -279,7 +279,7 @@ namespace EVMETOR.Food.Tools.CardReader
 
             var str = new byte[20];
             var result = srd_ver(icdev, 18, str);
-            if (result != 0) { return false; }
+            if (result != 0) { ic_exit(icdev); icdev = 0; return false; }
 
             return IsConnected;
         }
@@ -389,9 +389,8 @@ namespace EVMETOR.Food.Tools.CardReader
             //修改为新密码
             var pwdAs = System.Text.Encoding.ASCII.GetBytes(newPwdA);
             var tar_pwds = new byte[3];
-            var result = asc_hex(pwdAs, tar_pwds, tar_pwds.Length);
-
-            result = wsc_4428(icdev, 2, tar_pwds);
+            var result = pwdAs.Length < tar_pwds.Length * 2 ? (Int16)1 : asc_hex(pwdAs, tar_pwds, tar_pwds.Length);
+            if (result == 0) { result = wsc_4428(icdev, 2, tar_pwds); }  //新密码转换失败时不写
             if (result != 0)
             {
                 errMsg = "更改密码错误！";
@@ -400,7 +399,7 @@ namespace EVMETOR.Food.Tools.CardReader
 
             //当你的4428不在读头区时，写将会返回失败
             turn_off(icdev);
-            System.Threading.Thread.SpinWait(25);
+            System.Threading.Thread.Sleep(25);
             turn_on(icdev);//再次插入使卡的一些状态能够变更为原始状态
 
             errMsg = string.Empty;
@@ -440,7 +439,7 @@ namespace EVMETOR.Food.Tools.CardReader
             }
 
             //重试次数判断
-            Int16 counter = -1;
+            byte counter = 0;
             result = rsct_4428(icdev, ref counter);   //卡片能输错密码的次数不超过3次  
             if (result != 0)
             {

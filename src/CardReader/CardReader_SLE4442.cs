@@ -97,7 +97,7 @@ namespace EVMETOR.Food.Tools.CardReader
         /// <param name="counter"></param>
         /// <returns></returns>
         [DllImport("Libraries\\Mwic_32.dll", CharSet = CharSet.Auto, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
-        public static extern Int16 rsct_4442(int icdev, ref Int16 counter);
+        public static extern Int16 rsct_4442(int icdev, ref byte counter);
 
         /// <summary>
         /// 转换  
@@ -275,7 +275,7 @@ namespace EVMETOR.Food.Tools.CardReader
 
             var str = new byte[20];
             var result = srd_ver(icdev, 18, str);
-            if (result != 0) { return false; }
+            if (result != 0) { ic_exit(icdev); icdev = 0; return false; }
 
             return IsConnected;
         }
@@ -341,6 +341,7 @@ namespace EVMETOR.Food.Tools.CardReader
                 errMsg = string.Format("写入数据超长,最大可写入{0}字节的数据!", MAX_AVALIABLE_DATA_SIZE.ToString());
                 return this.Debug(false, "WriteData " + errMsg);
             }
+            if (textData.Length < 32) { Array.Resize(ref textData, 32); }  //不足读卡的32字节以0补齐,读卡以'\0'为结束
             var result = swr_4442(icdev, 32, (Int16)(textData.Length),  //32位置有些不对  offset for 4428 and 4442 is 32
                                         textData);
             if (result != 0)
@@ -379,9 +380,8 @@ namespace EVMETOR.Food.Tools.CardReader
             //修改为新密码
             var pwdAs = System.Text.Encoding.ASCII.GetBytes(newPwdA);
             var tar_pwds = new byte[3];
-            var result = asc_hex(pwdAs, tar_pwds, tar_pwds.Length);
-   
-            result = wsc_4442(icdev, 3, tar_pwds);
+            var result = pwdAs.Length < tar_pwds.Length * 2 ? (Int16)1 : asc_hex(pwdAs, tar_pwds, tar_pwds.Length);
+            if (result == 0) { result = wsc_4442(icdev, 3, tar_pwds); }  //新密码转换失败时不写
             if (result != 0)
             {
                 errMsg = "更改密码错误！";
@@ -390,7 +390,7 @@ namespace EVMETOR.Food.Tools.CardReader
 
             turn_off(icdev);
 
-            System.Threading.Thread.SpinWait(25);
+            System.Threading.Thread.Sleep(25);
             turn_on(icdev);//再次插入使卡的一些状态能够变更为原始状态
 
             errMsg = string.Empty;
@@ -447,7 +447,7 @@ namespace EVMETOR.Food.Tools.CardReader
                 }
             }
             //重试次数判断
-            Int16 counter = -1;
+            byte counter = 0;
             result = rsct_4442(icdev, ref counter);   //卡片能输错密码的次数不超过3次  
             if (result != 0)
             {
@@ -487,7 +487,7 @@ namespace EVMETOR.Food.Tools.CardReader
         #region 填写本系统卡标识
         public bool WriteEvmetor(ref string errMsg, bool isEvmetor = true)
         {
-            byte[] EvmeTorWriteContent = System.Text.Encoding.ASCII.GetBytes("CYDEVO");
+            byte[] EvmeTorWriteContent = System.Text.Encoding.ASCII.GetBytes("CYDEVO\0");  //7字节,以0结尾
 
             if (!isEvmetor)    //删除 SISS标识——ID
             {
@@ -525,7 +525,7 @@ namespace EVMETOR.Food.Tools.CardReader
                 return false;
             }
 
-            Int16 counter = -1;
+            byte counter = 0;
             Int16 result = rsct_4442(icdev, ref counter);   //卡片能输错密码的次数不超过3次 
             if (result != 0)
             {
@@ -555,6 +555,6 @@ namespace EVMETOR.Food.Tools.CardReader
 
         #endregion
 
-        private readonly String _defaultData = ((char)0xF8F5).ToString().PadRight(MAX_AVALIABLE_DATA_SIZE, (char)0xF8F5);
+        private readonly String _defaultData = new String('?', 32);  //出厂空卡读出的32个0xFF按ASCII为'?'
     }
 }

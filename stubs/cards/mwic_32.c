@@ -97,26 +97,28 @@ short turn_on(int icdev)
     return 0;
 }
 
-/* Hex digits in asc, two to a byte, into len bytes of hex. */
+/* Hex digits in asc, two to a byte, into len bytes of hex; fails on any other character. */
 short asc_hex(const char *asc, uint8_t *hex, int len)
 {
     for (int i = 0; i < 2 * len; i++) {
         char ch = asc[i];
-        int v = ch >= '0' && ch <= '9' ? ch - '0' : ch >= 'A' && ch <= 'F' ? ch - 'A' + 10 : ch >= 'a' && ch <= 'f' ? ch - 'a' + 10 : 0;
+        int v = ch >= '0' && ch <= '9' ? ch - '0' : ch >= 'A' && ch <= 'F' ? ch - 'A' + 10 : ch >= 'a' && ch <= 'f' ? ch - 'a' + 10 : -1;
+        if (v < 0)
+            return 1;
         hex[i / 2] = i % 2 ? (hex[i / 2] | v) : v << 4;
     }
     return 0;
 }
 
 short chk_4442(int icdev) { return 0; }
-short rsct_4442(int icdev, short *counter) { *counter = sle4442.counter; return 0; }
+short rsct_4442(int icdev, uint8_t *counter) { *counter = sle4442.counter; return 0; }
 short csc_4442(int icdev, short len, const uint8_t *code) { return check_code(&sle4442, len, code); }
 short wsc_4442(int icdev, short len, const uint8_t *code) { return write_code(&sle4442, len, code); }
 short srd_4442(int icdev, short offset, short len, uint8_t *data) { return read_memory(&sle4442, offset, len, data); }
 short swr_4442(int icdev, short offset, short len, const uint8_t *data) { return write_memory(&sle4442, offset, len, data); }
 
 short chk_4428(int icdev) { return 0; }
-short rsct_4428(int icdev, short *counter) { *counter = sle4428.counter; return 0; }
+short rsct_4428(int icdev, uint8_t *counter) { *counter = sle4428.counter; return 0; }
 short csc_4428(int icdev, short len, const uint8_t *code) { return check_code(&sle4428, len, code); }
 short wsc_4428(int icdev, short len, const uint8_t *code) { return write_code(&sle4428, len, code); }
 short srd_4428(int icdev, int offset, int len, uint8_t *data) { return read_memory(&sle4428, offset, len, data); }
