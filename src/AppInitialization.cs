@@ -47,7 +47,7 @@ namespace EVMETOR.Food.Tools
                     // Aggregate needs a non-empty list, which the Count check guarantees; the
                     // missing paths end up one per line in the warning.
                     string fstr = fs.Aggregate((s1, s2) => { return s1 + "\r\n" + s2; });
-                    MessageBox.Show(string.Format("警告:由于以下\r\n{0}\r\n文件丢失,导致型号:{1}的硬件设备不能正常运行,部分功能将导致操作失败!",fstr, r.DllName), "警告", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show(string.Format("警告:由于以下\r\n{0}\r\n文件丢失,导致型号:{1}的硬件设备不能正常运行,部分功能将导致操作失败!",fstr, r.TypeName), "警告", MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
                 // Only readers whose files are all present are registered, keyed by TypeName; a
                 // later reader with the same TypeName is dropped, so the first one found wins.

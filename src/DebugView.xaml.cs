@@ -166,6 +166,10 @@ namespace EVMETOR.Food.Tools
             // Puts the all-F key back, which returns the card to the state btnMakeCard_Click
             // expects.
             suc = _cardReader.ChangePassword(_setting.SectorAddress, _newPwd, "FFFFFFFFFFFF", "FFFFFFFFFFFF", ref errMsg);
+            if (!suc)
+            {
+                this.Error(string.IsNullOrWhiteSpace(errMsg) ? "卡密码清除失败!" : errMsg);
+            }
         }
     }
 }

@@ -26,6 +26,9 @@ namespace EVMETOR.Food.Tools.Tests
             Assert.False(service.ClearMemberCard("M0001"));
             Assert.Equal(0, service.GetCurrentMemberSetting().MaxRechargeLimit);
             Assert.StartsWith("调用失败：", new UserService().ValidateUserLogin(new LoginModel { UserName = "1001", Password = "1" }));
+            string errMsg = "";
+            Assert.False(service.MemberUnDeposit(new DepositRecord(), ref errMsg));
+            Assert.StartsWith("调用失败：", errMsg);
         }
     }
 }

@@ -5,6 +5,7 @@ using EVMETOR.Food.Tools.Utils;
 using EVMETOR.Food.Tools.ViewModels;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json;
 namespace EVMETOR.Food.Tools.Business
@@ -254,7 +255,7 @@ namespace EVMETOR.Food.Tools.Business
         {
             try
             {
-                string url = string.Format("{0}/MemberTool/CalcatuePresentAmount?depositAmount={1}", Singleton<AppConfig>.Instance.WebAddress, depositAmount);
+                string url = string.Format("{0}/MemberTool/CalcatuePresentAmount?depositAmount={1}", Singleton<AppConfig>.Instance.WebAddress, depositAmount.ToString(CultureInfo.InvariantCulture));
                 var result = WebHelper.InovkeQueryNew("", url, "get", "application/text");
                 if (string.IsNullOrWhiteSpace(result) == false)
                 {
@@ -517,6 +518,7 @@ namespace EVMETOR.Food.Tools.Business
             catch (Exception ex)
             {
                 Logger.Error(ex, "SaveCardRechargeNew发生异常！");
+                errMsg = ex.Message;
             }
             return false;
         }
@@ -527,7 +529,7 @@ namespace EVMETOR.Food.Tools.Business
             ticketNo = ""; point = 0;
             try
             {
-                string url = string.Format("{0}/MemberTool/CalcatuePresentAmountNew?depositAmount={1}", Singleton<AppConfig>.Instance.WebAddress, depositAmount);
+                string url = string.Format("{0}/MemberTool/CalcatuePresentAmountNew?depositAmount={1}", Singleton<AppConfig>.Instance.WebAddress, depositAmount.ToString(CultureInfo.InvariantCulture));
                 var result = WebHelper.InovkeQueryNew("", url, "get", "application/text");
                 if (string.IsNullOrWhiteSpace(result) == false)
                 {

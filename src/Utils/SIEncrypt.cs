@@ -102,9 +102,9 @@ namespace EVMETOR.Food.Tools.Utils
         {
             try
             {
-                // decimal.ToString() formats under the current culture. For example, 12.5m is sent
-                // as 12.5 where the decimal separator is a period.
-                var url = string.Format("{0}/MemberData/MemberEncryptForVip?sourceValue={1}", Singleton<AppConfig>.Instance.WebAddress, HttpUtility.UrlEncode(sourceValue.ToString()));
+                // The amount is formatted with the invariant culture, so 12.5m is sent as 12.5
+                // whatever the decimal separator of the current culture.
+                var url = string.Format("{0}/MemberData/MemberEncryptForVip?sourceValue={1}", Singleton<AppConfig>.Instance.WebAddress, HttpUtility.UrlEncode(sourceValue.ToString(System.Globalization.CultureInfo.InvariantCulture)));
                 Logger.Info($"【#101】会员余额加密请求URL:{ url}");
                 var strres = WebHelper.InovkeQueryNew("", url, "get", "application/json;charset=utf-8");
                 Logger.Info($"【#102】会员余额加密请求结果:{strres}");

@@ -2,9 +2,9 @@
  * Sends one HTTP request and returns the response body as text. GET sends no body, while other
  * methods write the argument as the body with the given content type. One layer of quoting is then
  * removed from the reply: every backslash and one surrounding pair of double quotes, so a JSON
- * object the server returned as a quoted string can be deserialized directly. Errors while getting
- * or reading the response are logged and returned as a serialized APIResult with State false, so
- * callers parse JSON instead of catching an exception.
+ * object the server returned as a quoted string can be deserialized directly. Errors while sending
+ * the request or getting or reading the response are logged and returned as a serialized APIResult
+ * with State false, so callers parse JSON instead of catching an exception.
  */
 using Newtonsoft.Json;
 using EVMETOR.Food.Tools.Models;
@@ -29,25 +29,25 @@ namespace EVMETOR.Food.Tools.Utils
             //30秒超时
             webRequest.Timeout = 30000;
             webRequest.Headers.Add("ContentLength", byteArray.Length.ToString());
-            // For GET the contentType parameter is not used and no request stream is opened,
-            // because HttpWebRequest refuses to send a body with GET.
-            if (method.ToLower() == "get")
-            {
-                webRequest.ContentType = "application/text";
-            }
-            else
-            {
-                webRequest.ContentType = contentType;
-                // Disposing the writer closes the request stream, which has to happen before
-                // GetResponse is called.
-                Stream stream = webRequest.GetRequestStream();
-                using (StreamWriter requestWriter = new StreamWriter(stream))
-                {
-                    requestWriter.Write(postData);
-                }
-            }
             try
             {
+                // For GET the contentType parameter is not used and no request stream is opened,
+                // because HttpWebRequest refuses to send a body with GET.
+                if (method.ToLower() == "get")
+                {
+                    webRequest.ContentType = "application/text";
+                }
+                else
+                {
+                    webRequest.ContentType = contentType;
+                    // Disposing the writer closes the request stream, which has to happen before
+                    // GetResponse is called.
+                    Stream stream = webRequest.GetRequestStream();
+                    using (StreamWriter requestWriter = new StreamWriter(stream))
+                    {
+                        requestWriter.Write(postData);
+                    }
+                }
                 HttpWebResponse webResponse = webRequest.GetResponse() as HttpWebResponse;
                 Stream responseStream = webResponse.GetResponseStream();
                 string responseContent = "";
@@ -76,6 +76,8 @@ namespace EVMETOR.Food.Tools.Utils
                 var rtnStr = $"【#004】 InovkeQueryNew url:{url};远程连接报错/发生异常！";
                 Logger.Info(rtnStr);
                 Logger.Error(ex, rtnStr);
+                //错误状态的应答也要关闭,否则占着连接
+                (ex as WebException)?.Response?.Close();
                 // Msg carries the exception message, while Code and Data stay null.
                 var err = new APIResult()
                 {

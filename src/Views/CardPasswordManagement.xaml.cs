@@ -116,6 +116,9 @@ namespace EVMETOR.Food.Tools.Views
                         return;
                     }
                     memberNo = result.Trim('\0');
+                    //德卡卡上只有序列号,芯片不需要清除,只清除会员的芯片信息
+                    success = true;
+                    this.Information("清除成功!");
                 }
                 else if (_cardReader is MifareOneCardReader)
                 {

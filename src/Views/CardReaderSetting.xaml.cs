@@ -27,7 +27,8 @@ namespace EVMETOR.Food.Tools.Views
             {
                 temp = new CardReaderSettingViewModel();
             }
-            ViewModel = temp;
+            //编辑副本,取消时当前设置不变
+            ViewModel = SerializationHelper.DeserializeObjectFromXml<CardReaderSettingViewModel>(SerializationHelper.SerializeObjectToXml(temp));
         }
 
         /// <summary>

@@ -237,9 +237,21 @@ namespace EVMETOR.Food.Tools.Views
                     result = _cardReader.WriteData(_setting.SectorAddress, _setting.BalanceAddress, _setting.ICCardPassword, v_money, ref message);
                 }
             }
+            else if (_cardReader is CardReader_MF_RF35LT)
+            {
+                result = false;
+                message = "设备连接失败!";
+            }
 
             btnDeposit.IsEnabled = true;
-            Extensions.Information(this, "会员充值成功!");
+            if (result)
+            {
+                Extensions.Information(this, "会员充值成功!");
+            }
+            else
+            {
+                Extensions.Error(this, "会员充值成功,但卡内余额未更新:" + message);
+            }
             ViewModel = new MemberRechargeViewModel()
             {
                 Member = null,

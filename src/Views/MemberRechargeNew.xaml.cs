@@ -95,12 +95,12 @@ namespace EVMETOR.Food.Tools.Views
                 return;
             }
             decimal num = 0M, rechargeAmount = 0M, realAmount;
-            if (!string.IsNullOrWhiteSpace(this.txtRechargeAmount.Text.Trim()))
-            {
-                rechargeAmount = decimal.Parse(this.txtRechargeAmount.Text.Trim());
-            }
             try
             {
+                if (!string.IsNullOrWhiteSpace(this.txtRechargeAmount.Text.Trim()))
+                {
+                    rechargeAmount = decimal.Parse(this.txtRechargeAmount.Text.Trim());
+                }
                 realAmount = 0M;
                 if (!string.IsNullOrWhiteSpace(this.txtRealAmount.Text.Trim()))
                 {
@@ -447,6 +447,11 @@ namespace EVMETOR.Food.Tools.Views
                     string blockData = SIEncrypt.EncryptAmount(this.ViewModel.AfterAmount);
                     res = _cardReader.WriteData(_setting.SectorAddress, _setting.BalanceAddress, this._setting.ICCardPassword, blockData, ref msg);
                 }
+                else if (_cardReader is CardReader_MF_RF35LT)
+                {
+                    res = false;
+                    msg = "设备连接失败!";
+                }
 
                 this.btnDeposit.IsEnabled = true;
                 string payMode = this.ViewModel.PayMode;
@@ -470,7 +475,14 @@ namespace EVMETOR.Food.Tools.Views
                 {
                     this.QueryMember();
                 }
-                this.Information("会员充值成功!");
+                if (res)
+                {
+                    this.Information("会员充值成功!");
+                }
+                else
+                {
+                    this.Error("会员充值成功,但卡内余额未更新:" + msg);
+                }
             }
         }
         /// <summary>
@@ -701,7 +713,7 @@ namespace EVMETOR.Food.Tools.Views
             string str = txt.Text.Trim();
             if (!string.IsNullOrEmpty(txt.SelectedText))
             {
-                str = str.Replace(txt.SelectedText, "");
+                str = txt.Text.Remove(txt.SelectionStart, txt.SelectionLength).Trim();
             }
             #region 输入操作
 

@@ -119,10 +119,22 @@ namespace EVMETOR.Food.Tools.Views
                     string v_money = Food.Tools.Utils.SIEncrypt.EncryptAmount(ViewModel.LastDeposit.CurrentBalance);
                     result = _cardReader.WriteData(_setting.SectorAddress, _setting.BalanceAddress, _setting.ICCardPassword, v_money, ref message);
                 }
+                else
+                {
+                    result = false;
+                    message = "设备连接失败!";
+                }
             }
 
             btnUnDeposit.IsEnabled = true;
-            Extensions.Information(this, "会员反充值成功!");
+            if (result)
+            {
+                Extensions.Information(this, "会员反充值成功!");
+            }
+            else
+            {
+                Extensions.Error(this, "会员反充值成功,但卡内余额未更新:" + message);
+            }
 
             if (chkClear.IsChecked.Value)
             {

@@ -4,9 +4,9 @@
  * issued is DefaultAmount plus BaseAmount, and the recharge amount is DefaultAmount. It then asks
  * the service for the present amount, ticket number and points. Once the window loads, a member
  * whose Attribute is "2" also needs a card reader from AppConfig, and the window closes if none
- * loads. Editing the issue amount recomputes the recharge and present amounts when the box loses
- * focus. The Send button validates the grid, asks for confirmation, sets the card flag and calls
- * the service.
+ * loads. Editing the issue amount recomputes the recharge and present amounts, the ticket number
+ * and the points when the box loses focus. The Send button validates the grid, asks for
+ * confirmation, sets the card flag and calls the service.
  */
 using Newtonsoft.Json;
 using EVMETOR.Core;
@@ -132,7 +132,9 @@ namespace EVMETOR.Food.Tools.Views
             if (this.Confirm("确定为会员[" + ViewModel.Member.No + "]发卡吗！", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
             {
                 // CardFlag is set to "Y" before the service call, so the request carries it and
-                // the bound txtCardFlag box refreshes through the property's change notification.
+                // the bound txtCardFlag box refreshes through the property's change notification;
+                // a failed call puts the old flag back.
+                string cardFlag = ViewModel.Member.CardFlag;
                 ViewModel.Member.CardFlag = "Y";
                 string strErr = string.Empty;
                 // strErr receives the service's message; when it is blank a generic failure text
@@ -140,6 +142,7 @@ namespace EVMETOR.Food.Tools.Views
                 bool success = this._memberService.SendMemberCard(ViewModel, ref strErr);
                 if (!success)
                 {
+                    ViewModel.Member.CardFlag = cardFlag;
                     this.Error(string.IsNullOrWhiteSpace(strErr) ? "发卡失败!" : strErr);
                     return;
                 }
@@ -181,8 +184,12 @@ namespace EVMETOR.Food.Tools.Views
             }
 
             // Example: SendAmt 300 with BaseAmount 50 gives a recharge of 250, and the present
-            // amount is computed on that 250.
-            decimal presentAmt= _memberService.CalcatuePresentAmount(ViewModel.Member, ViewModel.SendAmt - ViewModel.Member.BaseAmount);
+            // amount, ticket number and points are computed on that 250, as the constructor does.
+            string ticketNo = "";
+            decimal point = 0;
+            decimal presentAmt= _memberService.CalcatuePresentAmountNew(ViewModel.Member, ViewModel.SendAmt - ViewModel.Member.BaseAmount, out ticketNo, out point);
+            ViewModel.ticketNo = ticketNo;
+            ViewModel.point = point;
 
             ViewModel.PresentAmt = presentAmt;
             ViewModel.RechargeAmt = ViewModel.SendAmt - ViewModel.Member.BaseAmount;
