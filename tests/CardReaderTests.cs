@@ -107,7 +107,7 @@ namespace EVMETOR.Food.Tools.Tests
         }
 
         [Fact]
-        public void SLE4442_refuses_a_strange_card_a_made_card_and_wrong_codes_until_it_locks()
+        public void SLE4442_refuses_a_strange_card_a_marked_card_and_wrong_codes_until_it_locks()
         {
             ICardReader reader = new CardReader_SLE4442();
             string error = "";
