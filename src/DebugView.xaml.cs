@@ -99,7 +99,6 @@ namespace EVMETOR.Food.Tools
         {
             if (_cardReader == null)
                 return;
-            AppConfig config = Singleton<AppConfig>.Instance;
             string errMsg = "";
             // The read data and errMsg are not shown; only what the reader sends through its debug
             // callback appears.
@@ -110,7 +109,6 @@ namespace EVMETOR.Food.Tools
         {
             if (_cardReader == null)
                 return;
-            AppConfig config = Singleton<AppConfig>.Instance;
             string errMsg = "";
             _cardReader.WriteData(_setting.SectorAddress, _setting.IdAddress, "FFFFFF", "123456789", ref errMsg);
         }
@@ -151,7 +149,6 @@ namespace EVMETOR.Food.Tools
         {
             if (_cardReader == null)
                 return;
-            AppConfig config = Singleton<AppConfig>.Instance;
             string errMsg = "";
             // Overwrites the ID block with 32 spaces using the new password, so this succeeds only
             // on a card that was issued with it.

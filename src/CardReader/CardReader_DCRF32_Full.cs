@@ -107,8 +107,6 @@ namespace EVMETOR.Food.Tools.CardReader
                 return string.Empty;
             }
 
-            Byte[] snrBytes = new byte[8];
-
             if (_devAddress.ToInt32() == 0)
             {
                 IsConnected = false;
@@ -158,10 +156,9 @@ namespace EVMETOR.Food.Tools.CardReader
                     throw new ApplicationException("验证卡密码失败!");
                 }
 
-                short readResult = -1;
                 Byte[] data = new byte[16];
 
-                readResult = dc_read(_devAddress, (byte)(sector * 4 + block), data);
+                short readResult = dc_read(_devAddress, (byte)(sector * 4 + block), data);
                 if (readResult != 0)
                 {
                     Logger.Debug("ReadData 读卡号失败");
@@ -212,8 +209,6 @@ namespace EVMETOR.Food.Tools.CardReader
                 LogDebug("WriteData " + errMsg);
                 return false;
             }
-
-            Byte[] snrBytes = new byte[8];
 
             if (_devAddress.ToInt32() == 0)
             {
@@ -284,7 +279,7 @@ namespace EVMETOR.Food.Tools.CardReader
                 return false;
             }
 
-            result = dc_reset(_devAddress, 10);
+            dc_reset(_devAddress, 10);
             errMsg = string.Empty;
             
             LogDebug("WriteData 写卡完成:" + text);
@@ -299,8 +294,6 @@ namespace EVMETOR.Food.Tools.CardReader
                 LogDebug("ChangePassword " + errMsg);
                 return false;
             }
-
-            Byte[] snrBytes = new byte[8];
 
             if (_devAddress.ToInt32() == 0)
             {
@@ -376,7 +369,7 @@ namespace EVMETOR.Food.Tools.CardReader
                 return false;
             }
 
-            result = dc_reset(_devAddress, 10);
+            dc_reset(_devAddress, 10);
             errMsg = string.Empty;
 
 
@@ -389,7 +382,7 @@ namespace EVMETOR.Food.Tools.CardReader
             if (!IsConnected || _devAddress.ToInt32() == 0)
             { return; }
 
-            short result = dc_beep(_devAddress, (ushort)msec);
+            dc_beep(_devAddress, (ushort)msec);
         }
 
         private bool CheckPassword(ref string pwd, ref string errMsg)

@@ -335,7 +335,7 @@ namespace EVMETOR.Food.Tools.CardReader
             var textData = System.Text.Encoding.Default.GetBytes(text);
             if (textData.Length > MAX_AVALIABLE_DATA_SIZE)
             {
-                errMsg = string.Format("写入数据超长,最大可写入{0}字节的数据!", MAX_AVALIABLE_DATA_SIZE.ToString());
+                errMsg = string.Format("写入数据超长,最大可写入{0}字节的数据!", MAX_AVALIABLE_DATA_SIZE);
                 return this.Debug(false, "WriteData " + errMsg);
             }
 

@@ -338,7 +338,7 @@ namespace EVMETOR.Food.Tools.CardReader
             var textData = System.Text.Encoding.ASCII.GetBytes(text);
             if (textData.Length > MAX_AVALIABLE_DATA_SIZE)
             {
-                errMsg = string.Format("写入数据超长,最大可写入{0}字节的数据!", MAX_AVALIABLE_DATA_SIZE.ToString());
+                errMsg = string.Format("写入数据超长,最大可写入{0}字节的数据!", MAX_AVALIABLE_DATA_SIZE);
                 return this.Debug(false, "WriteData " + errMsg);
             }
             if (textData.Length < 32) { Array.Resize(ref textData, 32); }  //不足读卡的32字节以0补齐,读卡以'\0'为结束
@@ -474,7 +474,7 @@ namespace EVMETOR.Food.Tools.CardReader
 
             if (result != 0)
             {
-                errMsg = "验证密码错误!\r\n你的IC卡操作密码尝试次数只有" +counter.ToString() + "次,少于正常的3次。可能是在其它设备上被错误读写。多次尝试不正确的密码可能导致IC卡报废。";
+                errMsg = "验证密码错误!\r\n你的IC卡操作密码尝试次数只有" + counter + "次,少于正常的3次。可能是在其它设备上被错误读写。多次尝试不正确的密码可能导致IC卡报废。";
                 return false;
             }
 

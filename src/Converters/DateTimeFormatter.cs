@@ -15,8 +15,7 @@ namespace EVMETOR.Food.Tools.Converters
             // The value is converted to text and parsed again with DateTime.Parse under the
             // thread's current culture, not the culture argument, and the time of day is dropped.
             // Null or unparseable input throws instead of showing a placeholder.
-            value = DateTime.Parse(value.ToString()).ToString("yyyy-MM-dd");
-            return value.ToString();
+            return DateTime.Parse(value.ToString()).ToString("yyyy-MM-dd");
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -1,7 +1,6 @@
 /*
  * WPF validation rule that rejects input longer than MaxLength characters; null counts as empty.
  */
-using System.Text;
 using System.Windows.Controls;
 
 namespace EVMETOR.Food.Tools.Rules
@@ -17,7 +16,6 @@ namespace EVMETOR.Food.Tools.Rules
         {
             string message = value == null ? string.Empty : value.ToString();
 
-            int strSize = Encoding.UTF8.GetByteCount(message);
             // Length counts UTF-16 characters, so a Chinese character counts as one. An unset
             // MaxLength is 0, which rejects any non-empty input.
             if (message.Length > MaxLength)

@@ -160,8 +160,8 @@ namespace EVMETOR.Food.Tools.Views
 						cardNo = readData.Split(new char[]
 						{
 							' '
-						}, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault<string>();
-						cardNo = (cardNo ?? string.Empty);
+						}, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault();
+						cardNo = cardNo ?? string.Empty;
 						cardNo = SIEncrypt.pbDecrypt(cardNo);
 						if (cardNo.Length > 0)
 						{

@@ -209,12 +209,12 @@ namespace EVMETOR.Food.Tools.Views
                             return;
                         }
 
-                        string message = string.Format("发卡成功，默认充值：" + mem.DefaultAmount.ToString() + ",保本金额：" + mem.BaseAmount.ToString());
+                        string message = "发卡成功，默认充值：" + mem.DefaultAmount.ToString() + ",保本金额：" + mem.BaseAmount.ToString();
                         if (presentAmt > 0)
                         {
-                            message += string.Format("，赠送金额：" + presentAmt.ToString());
+                            message += "，赠送金额：" + presentAmt.ToString();
                         }
-                        message += string.Format("，总余额：" + (mem.DefaultAmount + mem.BaseAmount + presentAmt).ToString());
+                        message += "，总余额：" + (mem.DefaultAmount + mem.BaseAmount + presentAmt).ToString();
                         this.Information(message);
                         selected.CardFlag = "Y";
                         selected.CardState = "已发卡";
@@ -334,8 +334,7 @@ namespace EVMETOR.Food.Tools.Views
                         mark += "/";
                     }
                     no = SIEncrypt.pbEncrypt(mark);
-                    var data = string.Format("{0}", no);
-                    success = _cardReader.WriteData(_setting.SectorAddress, _setting.IdAddress, pass, data, ref error);
+                    success = _cardReader.WriteData(_setting.SectorAddress, _setting.IdAddress, pass, no, ref error);
                     if (!success)
                     {
                         this.Error("卡号写入失败:" + error);

@@ -89,7 +89,6 @@ namespace EVMETOR.Food.Tools.Views
 
         private void ReadCard()
         {
-            var cfg = Core.Singleton<AppConfig>.Instance;
             string memberNo = string.Empty;
 
             InputNo inputNow = new InputNo(null);
@@ -106,7 +105,7 @@ namespace EVMETOR.Food.Tools.Views
                 }
                 if (String.IsNullOrEmpty(member.StatusCode))
                 {
-                    Extensions.Error(this, String.Format("非本公司卡或无效卡！"));
+                    Extensions.Error(this, "非本公司卡或无效卡！");
                     return;
                 }
                 if (member.StatusCode.Equals("2"))
@@ -190,7 +189,7 @@ namespace EVMETOR.Food.Tools.Views
                 Extensions.Error(this, "充值金额不能小于实收金额!");
                 return;
             }
-            string curamt = _memberService.GetCardCuramount(ViewModel.Member.No.ToString());
+            string curamt = _memberService.GetCardCuramount(ViewModel.Member.No);
             if (curamt == null || curamt == "")
             {
                 curamt = "0";
@@ -198,7 +197,7 @@ namespace EVMETOR.Food.Tools.Views
             if (curamt!="")
             {
                 var main_amount = Food.Tools.Utils.SIEncrypt.DecryptAmount(curamt).ToString();
-                if (txtBalance.Text.ToString() != main_amount)
+                if (txtBalance.Text != main_amount)
                 {
                     Extensions.Information(this, "会员余额信息有更新,请重新加载!");
                     return;

@@ -656,7 +656,7 @@ namespace EVMETOR.Food.Tools.Views
 
             if (item.PresentScore > 0)
             {
-                s += " 赠送积分:" + ((decimal)item.PresentScore.Value).ToString("0.00");
+                s += " 赠送积分:" + item.PresentScore.Value.ToString("0.00");
             }
 
             if (!string.IsNullOrEmpty(item.other))

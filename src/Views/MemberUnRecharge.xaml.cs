@@ -193,7 +193,7 @@ namespace EVMETOR.Food.Tools.Views
                         }
                         return;
                     }
-                    memberNo = memberNo.Trim((char)0);
+                    memberNo = memberNo.Trim('\0');
                 }
                 if (_cardReader is MifareOneCardReader)
                 {
@@ -212,7 +212,7 @@ namespace EVMETOR.Food.Tools.Views
                         }
                         return;
                     }
-                    memberNo = memberNo.Trim((char)0);
+                    memberNo = memberNo.Trim('\0');
                 }
                 if (_cardReader is CardReader_SLE4442 || _cardReader is CardReader_SLE4428)
                 {
