@@ -56,8 +56,8 @@ namespace EVMETOR.Food.Tools
                 // the setter saved.
                 Configuration config = System.Configuration.ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
                 //如果存在key为DeafaltPassword的元素
-                var flag = config.AppSettings.Settings.AllKeys.Any(x => x.Trim().Equals("DeafaltPassword"));
-                if (flag)
+                var hasKey = config.AppSettings.Settings.AllKeys.Any(x => x.Trim().Equals("DeafaltPassword"));
+                if (hasKey)
                 {
                     return config.AppSettings.Settings["DeafaltPassword"].Value;
                 }
@@ -68,10 +68,10 @@ namespace EVMETOR.Food.Tools
             {
                 Configuration config = System.Configuration.ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
                 //如果存在key为DeafaltPassword的元素
-                var flag = config.AppSettings.Settings.AllKeys.Any(x => x.Trim().Equals("DeafaltPassword"));
+                var hasKey = config.AppSettings.Settings.AllKeys.Any(x => x.Trim().Equals("DeafaltPassword"));
                 // Updates the existing entry or adds a new one, then writes only changed sections
                 // back to the .config file, which needs write access to the executable's folder.
-                if (flag)
+                if (hasKey)
                     config.AppSettings.Settings["DeafaltPassword"].Value = value;
                 else
                     config.AppSettings.Settings.Add("DeafaltPassword", value);
@@ -135,8 +135,8 @@ namespace EVMETOR.Food.Tools
                 // when it is absent.
                 Configuration config = System.Configuration.ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
                 //如果存在key为useold的元素
-                var flag = config.AppSettings.Settings.AllKeys.Any(x => x.Trim().Equals("useold"));
-                if (flag)
+                var hasKey = config.AppSettings.Settings.AllKeys.Any(x => x.Trim().Equals("useold"));
+                if (hasKey)
                 {
                     return config.AppSettings.Settings["useold"].Value;
                 }

@@ -28,7 +28,7 @@ namespace EVMETOR.Food.Tools
         /// open but does nothing.
         /// </summary>
         ICardReader _cardReader = null;
-        IMemberService _memberSerivce = null;
+        IMemberService _memberService = null;
         /// <summary>
         /// Supplies the sector and block addresses for every card operation; the handlers assume it
         /// is non-null.
@@ -41,8 +41,8 @@ namespace EVMETOR.Food.Tools
         public DebugView()
         {
             InitializeComponent();
-            _memberSerivce = new MemberService();
-            _setting = _memberSerivce.GetCurrentMemberSetting();
+            _memberService = new MemberService();
+            _setting = _memberService.GetCurrentMemberSetting();
             AppConfig config = Singleton<AppConfig>.Instance;
             string errMsg = "";
             if (_cardReader == null)

@@ -23,11 +23,11 @@ namespace EVMETOR.Food.Tools.CardReader
         /// 返回:>0 成功
         ///     其他 失败          
         /// </summary>
-        /// <param name="poud"></param>
+        /// <param name="port"></param>
         /// <param name="baud"></param>
         /// <returns></returns>
         [DllImport("Libraries\\Mwic_32.dll", CharSet = CharSet.Auto, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
-        public static extern int ic_init(Int16 poud, int baud);
+        public static extern int ic_init(Int16 port, int baud);
 
         /// <summary>
         /// 发出声音：当读写卡之后就会以该函数发出声音表示读写操作完成。
@@ -296,14 +296,14 @@ namespace EVMETOR.Food.Tools.CardReader
             var checkResult = CheckPassword(password, ref errMsg);
             if (!checkResult) { return this.Debug(string.Empty, "ReadData " + errMsg); }  //校验无效
 
-            var a = new byte[MAX_AVALIABLE_DATA_SIZE];
-            var result = srd_4428(icdev, 0, MAX_AVALIABLE_DATA_SIZE, a);
+            var data = new byte[MAX_AVALIABLE_DATA_SIZE];
+            var result = srd_4428(icdev, 0, MAX_AVALIABLE_DATA_SIZE, data);
             if (result != 0)
             {
                 errMsg = "读数据错误!";
                 return this.Debug(string.Empty, "ReadData " + errMsg);
             }
-            var text = System.Text.Encoding.Default.GetString(a);
+            var text = System.Text.Encoding.Default.GetString(data);
             //尾部的空白不是所需要的数据
             text = text.TrimEnd();
 

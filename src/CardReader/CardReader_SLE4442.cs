@@ -22,11 +22,11 @@ namespace EVMETOR.Food.Tools.CardReader
         /// 返回:>0 成功
         ///     其他 失败          
         /// </summary>
-        /// <param name="poud"></param>
+        /// <param name="port"></param>
         /// <param name="baud"></param>
         /// <returns></returns>
         [DllImport("Libraries\\Mwic_32.dll", CharSet = CharSet.Auto, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
-        public static extern int ic_init(Int16 poud, int baud);
+        public static extern int ic_init(Int16 port, int baud);
 
         /// <summary>
         /// 发出声音：当读写卡之后就会以该函数发出声音表示读写操作完成。
@@ -292,14 +292,14 @@ namespace EVMETOR.Food.Tools.CardReader
             var checkResult = CheckPassword(password, ref errMsg);
             if (!checkResult) { return this.Debug(string.Empty, "ReadData " + errMsg); }  //校验无效
 
-            var a = new byte [MAX_AVALIABLE_DATA_SIZE];
-            var result = srd_4442(icdev, 32, 32, a);  //offset for 4428 and 4442 is 32    offset=32 开始读取32字节
+            var data = new byte [MAX_AVALIABLE_DATA_SIZE];
+            var result = srd_4442(icdev, 32, 32, data);  //offset for 4428 and 4442 is 32    offset=32 开始读取32字节
             if (result != 0) 
             {
                 errMsg = "读数据错误!";
                 return this.Debug(string.Empty, "ReadData " + errMsg);
             }
-            var text = System.Text.Encoding.ASCII.GetString(a);
+            var text = System.Text.Encoding.ASCII.GetString(data);
             text = text.TrimEnd();
             int p = text.IndexOf('\0');     //4442 卡使用0起始, 4428使用FF起始，所以会有乱码出现
             if (p > 0)  //字符串处理剔除末尾为0的字节标记及乱码

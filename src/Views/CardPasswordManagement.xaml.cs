@@ -23,7 +23,7 @@ namespace EVMETOR.Food.Tools.Views
         /// <summary>
         /// 会员服务
         /// </summary>
-        IMemberService _memberSerivce = null;
+        IMemberService _memberService = null;
         /// <summary>
         /// 设置
         /// </summary>
@@ -36,8 +36,8 @@ namespace EVMETOR.Food.Tools.Views
         {
             InitializeComponent();
             txtPwd.Text = "******";
-            _memberSerivce = new MemberService();
-            _setting = _memberSerivce.GetCurrentMemberSetting();
+            _memberService = new MemberService();
+            _setting = _memberService.GetCurrentMemberSetting();
         }
 
         /// <summary>
@@ -156,9 +156,9 @@ namespace EVMETOR.Food.Tools.Views
                 else
                 {
                     //清除会员芯片信息
-                    _memberSerivce.ClearMemberCard(txtMemberNo.Text.Trim());
+                    _memberService.ClearMemberCard(txtMemberNo.Text.Trim());
                     //保存会员操作日志
-                    _memberSerivce.SaveMemberLog(new MemberLog()
+                    _memberService.SaveMemberLog(new MemberLog()
                     {
                         MemberNo = txtMemberNo.Text.Trim(),
                         Memo = string.Format("操作员:{0}清除会员卡芯片", Singleton<AppConfig>.Instance.CurrentOperator.Trim()),

@@ -16,13 +16,13 @@ namespace EVMETOR.Food.Tools.Views
     public partial class ClearThridCard : Window
     {
         ICardReader _cardReader = null;
-        IMemberService _memberSerivce = null;
+        IMemberService _memberService = null;
         MemberSetting _setting = null;
         public ClearThridCard()
         {
             InitializeComponent();
-            _memberSerivce = new MemberService();
-            _setting = _memberSerivce.GetCurrentMemberSetting();
+            _memberService = new MemberService();
+            _setting = _memberService.GetCurrentMemberSetting();
             txtPwd.Text = "";
         }
 

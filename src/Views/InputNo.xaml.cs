@@ -18,7 +18,7 @@ namespace EVMETOR.Food.Tools.Views
     {       
 
         Func<bool> _inputValidation = null;
-        IMemberService _memberSerivce = null;
+        IMemberService _memberService = null;
         ICardReader _cardReader = null;
 
         /// <summary>
@@ -34,8 +34,8 @@ namespace EVMETOR.Food.Tools.Views
         {
             InitializeComponent();
             _inputValidation = inputValidation;
-            _memberSerivce = new MemberService();
-            _setting = _memberSerivce.GetCurrentMemberSetting();
+            _memberService = new MemberService();
+            _setting = _memberService.GetCurrentMemberSetting();
             KeyDown += new KeyEventHandler(InputNo_KeyDown);
             // 聚焦
             txtNo.Focus();

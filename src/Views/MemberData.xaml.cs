@@ -30,7 +30,7 @@ namespace EVMETOR.Food.Tools.Views
         /// <summary>
         /// 会员服务
         /// </summary>
-        IMemberService _memberSerivce = null;
+        IMemberService _memberService = null;
 
         /// <summary>
         /// 当前会员设置
@@ -46,12 +46,12 @@ namespace EVMETOR.Food.Tools.Views
         {
             InitializeComponent();
 
-            _memberSerivce = new MemberService();
+            _memberService = new MemberService();
             MemberDataViewModel model = new MemberDataViewModel();
-            _setting = _memberSerivce.GetCurrentMemberSetting();
+            _setting = _memberService.GetCurrentMemberSetting();
 
             gridMember.LoadingRow += new EventHandler<DataGridRowEventArgs>(gridData_LoadingRow);
-            model.Types = _memberSerivce.GetMemberTypes();
+            model.Types = _memberService.GetMemberTypes();
             ViewModel = model;
             txtNo.KeyDown += new KeyEventHandler(txtNo_KeyDown);
             txtPhone.KeyDown += new KeyEventHandler(txtNo_KeyDown);
@@ -103,7 +103,7 @@ namespace EVMETOR.Food.Tools.Views
             {
                 ViewModel.Condiction.TypeNo = type.No;
             }
-            var members = _memberSerivce.FindMembers(ViewModel.Condiction);
+            var members = _memberService.FindMembers(ViewModel.Condiction);
             if (members == null)
             {
                 members = new List<MemberInfo>();
@@ -127,7 +127,7 @@ namespace EVMETOR.Food.Tools.Views
                 return;
             }
 
-            var member = _memberSerivce.GetMemberByNo(selected.No);
+            var member = _memberService.GetMemberByNo(selected.No);
             if (member == null)
             {
                 this.Information("找不到要编号:" + selected.No + " 的会员资料,请查询此会员资料是否存在!");
@@ -173,7 +173,7 @@ namespace EVMETOR.Food.Tools.Views
 
 
             // 更新制卡状态
-            success = _memberSerivce.SetMemberCardState(member);
+            success = _memberService.SetMemberCardState(member);
             if (!success)
             {
                 this.Error("制卡失败:会员数据更新失败!");
@@ -185,14 +185,14 @@ namespace EVMETOR.Food.Tools.Views
                 this.Information("制卡成功!");
                 selected.CardFlag = "I";
                 selected.CardState = "已制卡";
-                var see = _memberSerivce.GetVipParamenter("send_out_card");
-                if (see=="1")
+                var sendOutCard = _memberService.GetVipParamenter("send_out_card");
+                if (sendOutCard=="1")
                 {
                     var result = this.Confirm("在会员参数设置中启用了[制卡时发卡]，是否继续发卡？", MessageBoxButton.YesNo, MessageBoxResult.Yes);
                     if (result==MessageBoxResult.Yes)
                     {
-                        var mem = _memberSerivce.GetMemberByNo(selected.No);
-                        var presentAmt = _memberSerivce.CalcatuePresentAmount(mem, mem.DefaultAmount + mem.BaseAmount);
+                        var mem = _memberService.GetMemberByNo(selected.No);
+                        var presentAmt = _memberService.CalcatuePresentAmount(mem, mem.DefaultAmount + mem.BaseAmount);
                         SendMemberCardModel model = new SendMemberCardModel()
                         {
                             Member = mem,
@@ -201,7 +201,7 @@ namespace EVMETOR.Food.Tools.Views
                             PresentAmt = presentAmt,
                         };
                         var error=string.Empty;
-                        success = _memberSerivce.SendMemberCard(model, ref error);
+                        success = _memberService.SendMemberCard(model, ref error);
                         if (!success)
                         {
                             this.Error(string.IsNullOrWhiteSpace(error) ? "发卡失败!" : error);
@@ -360,27 +360,27 @@ namespace EVMETOR.Food.Tools.Views
             {
                 return;
             }
-            var rows = (DataGridRow)gridMember.ItemContainerGenerator.ContainerFromIndex(gridMember.SelectedIndex);
-            if (rows == null)
+            var row = (DataGridRow)gridMember.ItemContainerGenerator.ContainerFromIndex(gridMember.SelectedIndex);
+            if (row == null)
             {
                 return;
             }
-            var cellsPresenter = GetVisualChileM<DataGridCellsPresenter>(rows);
+            var cellsPresenter = FindVisualChild<DataGridCellsPresenter>(row);
             var cell = (DataGridCell)cellsPresenter.ItemContainerGenerator.ContainerFromIndex(0);
             cell.Focus();
         }
 
-        public T GetVisualChileM<T>(Visual parent) where T : Visual
+        public T FindVisualChild<T>(Visual parent) where T : Visual
         {
             T t = default(T);
-            var chiledCount = VisualTreeHelper.GetChildrenCount(parent);
-            for (var index = 0; index < chiledCount; index++)
+            var childCount = VisualTreeHelper.GetChildrenCount(parent);
+            for (var index = 0; index < childCount; index++)
             {
-                var chide = (Visual)VisualTreeHelper.GetChild(parent, index);
-                t = chide as T;
+                var child = (Visual)VisualTreeHelper.GetChild(parent, index);
+                t = child as T;
                 if (t == null)
                 {
-                    t = GetVisualChileM<T>(chide);
+                    t = FindVisualChild<T>(child);
                 }
                 if (t != null)
                 {

@@ -32,9 +32,9 @@ namespace EVMETOR.Food.Tools.Views
         private bool _IsUseAutoPlan = false;
         private bool _isAutoPlan = false;
         private BasicPlanDetailModel _currentDetailPlan = null;
-        private int _dishPageSize = 5;
-        private int _dishPageCount = 1;
-        private int _dishPageIndex = 0;
+        private int _planPageSize = 5;
+        private int _planPageCount = 1;
+        private int _planPageIndex = 0;
         public MemberRechargeNew()
         {
             InitializeComponent();
@@ -94,7 +94,7 @@ namespace EVMETOR.Food.Tools.Views
             {
                 return;
             }
-            decimal num = 0M, rechargeAmount = 0M, realAmount;
+            decimal presentAmount = 0M, rechargeAmount = 0M, realAmount;
             try
             {
                 if (!string.IsNullOrWhiteSpace(this.txtRechargeAmount.Text.Trim()))
@@ -106,10 +106,10 @@ namespace EVMETOR.Food.Tools.Views
                 {
                     realAmount = decimal.Parse(this.txtRealAmount.Text.Trim());
                 }
-                num = rechargeAmount - realAmount;
-                if (num >= 0)
+                presentAmount = rechargeAmount - realAmount;
+                if (presentAmount >= 0)
                 {
-                    this.txtPresentAmount.Text = num.ToString("0.00");
+                    this.txtPresentAmount.Text = presentAmount.ToString("0.00");
                 }
                 else
                 {
@@ -555,18 +555,18 @@ namespace EVMETOR.Food.Tools.Views
                 PlanChangeRefresh(false);
             }
             ViewModel.ListPlanDetail = ableBDModel;
-            _dishPageIndex = 0;
+            _planPageIndex = 0;
             if (ableBDModel.Count > 0)
             {
                 int i = 0;
                 ableBDModel.ForEach(x => x.index = ++i);
-                if (ableBDModel.Count > _dishPageSize)
-                    _dishPageCount = ableBDModel.Count % _dishPageSize == 0 ?
-                        ableBDModel.Count / _dishPageSize : ableBDModel.Count / _dishPageSize + 1;
+                if (ableBDModel.Count > _planPageSize)
+                    _planPageCount = ableBDModel.Count % _planPageSize == 0 ?
+                        ableBDModel.Count / _planPageSize : ableBDModel.Count / _planPageSize + 1;
                 else
-                    _dishPageCount = 1;
+                    _planPageCount = 1;
 
-                if (_dishPageCount > 1)
+                if (_planPageCount > 1)
                 {
                     picDown.Visibility = Visibility.Visible;
                     picUp.Visibility = Visibility.Visible;
@@ -589,8 +589,8 @@ namespace EVMETOR.Food.Tools.Views
         {
             if (ViewModel == null || ViewModel.ListPlanDetail == null || ViewModel.ListPlanDetail.Count == 0) return;
             var ableBDModel = ViewModel.ListPlanDetail
-                    .Skip(_dishPageIndex * _dishPageSize)
-                    .Take(_dishPageSize)
+                    .Skip(_planPageIndex * _planPageSize)
+                    .Take(_planPageSize)
                     .ToList();
 
             var _noticeInfoList = new ObservableCollection<BasicPlanDetailModel>();
@@ -761,15 +761,15 @@ namespace EVMETOR.Food.Tools.Views
 
         private void picUp_Click(object sender, RoutedEventArgs e)
         {
-            _dishPageIndex--;
-            if (_dishPageIndex < 0) _dishPageIndex = _dishPageCount - 1;
+            _planPageIndex--;
+            if (_planPageIndex < 0) _planPageIndex = _planPageCount - 1;
             CreateProjectView();
         }
 
         private void picDown_Click(object sender, RoutedEventArgs e)
         {
-            _dishPageIndex++;
-            if (_dishPageIndex >= _dishPageCount) _dishPageIndex = 0;
+            _planPageIndex++;
+            if (_planPageIndex >= _planPageCount) _planPageIndex = 0;
             CreateProjectView();
         }
     }

@@ -22,7 +22,7 @@ namespace EVMETOR.Food.Tools.Views
             set { this.DataContext = value; }
         }
 
-        private IMemberService _memberSerivce = null;
+        private IMemberService _memberService = null;
         private ICardReader _cardReader = null;
 
         private MemberSetting _setting = null;
@@ -40,8 +40,8 @@ namespace EVMETOR.Food.Tools.Views
                     this.Close();
                 }
             };
-            _memberSerivce = new MemberService();
-            _setting = _memberSerivce.GetCurrentMemberSetting();
+            _memberService = new MemberService();
+            _setting = _memberService.GetCurrentMemberSetting();
 
             ViewModel = new MemberRechargeViewModel()
             {
@@ -98,7 +98,7 @@ namespace EVMETOR.Food.Tools.Views
             }
 
             string message = string.Empty;
-            var result = _memberSerivce.MemberUnDeposit(ViewModel.LastDeposit, ref message);
+            var result = _memberService.MemberUnDeposit(ViewModel.LastDeposit, ref message);
             if (!result)
             {
                 Extensions.Error(this, message);
@@ -267,7 +267,7 @@ namespace EVMETOR.Food.Tools.Views
                 txtMemberNo.Focus();
                 return;
             }
-            var member = _memberSerivce.GetMemberByNo(memberNo);
+            var member = _memberService.GetMemberByNo(memberNo);
             if (member == null)
             {
                 Extensions.Error(this, String.Format("找不到编号:{0}的会员资料!", memberNo));
@@ -325,7 +325,7 @@ namespace EVMETOR.Food.Tools.Views
                 this.txtMemberNo.SelectAll();
                 return;
             }
-            var lastRecharge = _memberSerivce.GetLastDepositRecord(member.No);
+            var lastRecharge = _memberService.GetLastDepositRecord(member.No);
             if (lastRecharge == null)
             {
                 Extensions.Information(this, "该会员没有充值记录,不需要反充值!");
