@@ -15,10 +15,10 @@ namespace EVMETOR.Food.Tools.Business
         /// <summary>
         /// 缓存
         /// </summary>
-        private ICacheManager _cacheManger = null;
+        private ICacheManager _cacheManager = null;
         public MemberService()
         {
-            _cacheManger = new MemoryCacheManager();
+            _cacheManager = new MemoryCacheManager();
         }
 
         private static string EncodeQueryValue(object value)

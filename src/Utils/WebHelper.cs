@@ -20,10 +20,8 @@ namespace EVMETOR.Food.Tools.Utils
         public static string InovkeQueryNew(string argument, string url, string method, string contentType = "application/text")
         {
             Logger.Info($"【#001】 InovkeQueryNew URL:{url}; argument:{argument}; method:{method} 开始请求");
-            string postData = argument;
-            byte[] byteArray = Encoding.UTF8.GetBytes(postData);
-            string apiUrl = url;
-            HttpWebRequest webRequest = WebRequest.Create(apiUrl) as HttpWebRequest;
+            byte[] byteArray = Encoding.UTF8.GetBytes(argument);
+            HttpWebRequest webRequest = WebRequest.Create(url) as HttpWebRequest;
             webRequest.Method = method;
             webRequest.KeepAlive = true;
             //30秒超时
@@ -45,7 +43,7 @@ namespace EVMETOR.Food.Tools.Utils
                     Stream stream = webRequest.GetRequestStream();
                     using (StreamWriter requestWriter = new StreamWriter(stream))
                     {
-                        requestWriter.Write(postData);
+                        requestWriter.Write(argument);
                     }
                 }
                 HttpWebResponse webResponse = webRequest.GetResponse() as HttpWebResponse;
